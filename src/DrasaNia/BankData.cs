@@ -1,0 +1,11 @@
+using System;
+
+namespace DrasaNia{
+	[Serializable]
+	public class BankData {
+		public string id;
+		public string user;
+		public int energy;
+		public int coin;
+	}
+}

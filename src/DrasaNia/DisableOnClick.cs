@@ -1,0 +1,11 @@
+namespace DrasaNia
+{
+    public class DisableOnClick : GameBehaviour
+    {
+        public void OnClick()
+        {
+            // Hiding respects the same tutorial rules in GUIManager.
+            GUIManager.HidePopupIfPossible();
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace DrasaNia
+{
+    public class JoinTeamPanel : GameBehaviour
+    {
+        public UILabel subTitle;
+        public TeamScrollList teamScrollList;
+
+        public void Init(string city, List<TeamData> teams, Faction faction)
+        {
+            GetComponent<FactionLookSetter>().UpdateFactionLook(faction);
+            // The found text appears when any team exists, even if none matches the player's
+            // faction after filtering.
+            if (teams.Count > 0)
+            {
+                subTitle.text = "FOUND THESE TEAMS IN " + city;
+                teamScrollList.gameObject.SetActive(true);
+                Console.Log(ConsoleMessageType.Game, GameManager.PlayerData.Faction.ToString());
+                // Only teams of the player's own faction are listed.
+                teamScrollList.Init(teams.Where(t => t.faction == GameManager.PlayerData.Faction));
+            }
+            else
+            {
+                subTitle.text = "No teams found in your area";
+                teamScrollList.gameObject.SetActive(false);
+            }
+        }
+    }
+}

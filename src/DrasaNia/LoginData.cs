@@ -1,0 +1,10 @@
+namespace DrasaNia
+{
+    [System.Serializable]
+	public class LoginData {
+		/// <summary>
+		/// Plain serializable credentials for login requests.
+		/// </summary>
+		public string email, password;
+	}
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+using UnityEditor;
+using System;
+using DrasaNia;
+using DrasaNia.Managers;
+
+
+public class SceneLoader : MonoBehaviour {
+
+	public SceneLoadLock sceneLockPrefab;
+
+	// Use this for initialization
+	public void Awake () 
+	{
+		SceneLoadLock lockScreen = GameObject.FindObjectOfType<SceneLoadLock>() as SceneLoadLock;
+
+		// No lock means this scene was opened directly, so loading is routed through the Debug
+		// scene first.
+		if(lockScreen == null)
+		{
+			DrasaNia.Console.Log(ConsoleMessageType.Game, "No scene lock found... loading debugging screen.");
+			lockScreen = (SceneLoadLock) Instantiate(sceneLockPrefab);
+			// The lock has to survive the level change, or the next Awake would find none and load
+			// Debug again.
+			DontDestroyOnLoad(lockScreen.gameObject);
+			Application.LoadLevel("Debug");
+		}
+		else
+			GUIManager.debugPanel.SetActive(lockScreen.EnableDebug);
+	}
+
+} //end class

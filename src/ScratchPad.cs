@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEditor;
+using DrasaNia;
+
+public class ScratchPad : GameBehaviour
+{
+
+
+  //====================================================================================================
+  #region PUBLIC METHODS
+    public void Start()
+    {
+  
+    }
+  #endregion
+  //====================================================================================================
+} //end class

@@ -1,0 +1,22 @@
+using UnityEngine;
+using DrasaNia;
+using Gamelogic;
+
+/// <summary>
+/// Loads the main scene when the menu video has stopped.
+/// </summary>
+public class StopMenuVideo : GameBehaviour {
+	private MediaPlayerCtrl videoCtrl;
+	
+	public void Start () {
+		videoCtrl = GetComponent<MediaPlayerCtrl> ();
+	}
+	
+	public void Update () {
+		if (videoCtrl.GetCurrentState () == MediaPlayerCtrl.MEDIAPLAYER_STATE.STOPPED) {
+			// Fires on every frame while the video is stopped, not once.
+			StartCoroutine(Singleton<MainMenuManager>.Instance.LoadMainScene ());
+		}
+	}
+	
+}

@@ -223,8 +223,8 @@ public class TileCover
 
   
     /// <summary>
-    /// Walks each edge tile by tile at maxZoom and flags every tile visited. Tiles reached while
-    /// staying on the previous row are recorded as crossings.
+    /// Walks each edge tile by tile at maxZoom and flags every tile visited. Tiles reached on a new
+    /// row are recorded as crossings.
     /// </summary>
     public List<TilePoint> lineCover(ref Dictionary<string,bool> tileHash, List<List<double>> coords, int maxZoom) {
         // The MinValue sentinels ensure the first tile never matches a previous one.
@@ -259,9 +259,9 @@ public class TileCover
             var tDeltaX = Math.Abs(sx / dx);
             var tDeltaY = Math.Abs(sy / dy);
 
-            if (x == prevX || y == prevY) { // Fix double counting;
+            if (x != prevX || y != prevY) { // Fix double counting;
                 tileHash[toID(x, y, maxZoom)] = true;
-                if (y == prevY) {
+                if (y != prevY) {
                     intersections.Add(new TilePoint(x, y));
                 }
                 prevX = x;
@@ -280,7 +280,7 @@ public class TileCover
                     y += sy;
                 }
                 tileHash[toID(x, y, maxZoom)] = true;
-                if(y == prevY) {
+                if(y != prevY) {
                     intersections.Add(new TilePoint(x, y));
                 }
                 prevX = x;

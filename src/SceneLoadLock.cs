@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEditor;
 
 /// <summary>
 /// Its presence tells SceneLoader that the Debug scene has already run; EnableDebug then drives the

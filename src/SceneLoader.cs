@@ -1,8 +1,6 @@
 using UnityEngine;
-using UnityEditor;
 using System;
 using DrasaNia;
-using DrasaNia.Managers;
 
 
 public class SceneLoader : MonoBehaviour {
@@ -26,7 +24,7 @@ public class SceneLoader : MonoBehaviour {
 			Application.LoadLevel("Debug");
 		}
 		else
-			GUIManager.debugPanel.SetActive(lockScreen.EnableDebug);
+			Managers.GUIManager.debugPanel.SetActive(lockScreen.EnableDebug);
 	}
 
 } //end class

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEditor;
 using DrasaNia;
 
 public class ScratchPad : GameBehaviour

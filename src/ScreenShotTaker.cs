@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEditor;
 using Gamelogic;
 using Gamelogic.Extensions;
 

@@ -1,9 +1,5 @@
 using UnityEngine;
-using UnityEditor;
 using DrasaNia;
-using PathologicalGames;
-using UnityEngine.SceneManagement;
-using UnityEngine.EventSystems;
 
 public class TestPolyData : GameBehaviour 
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Managers = DrasaNia.GameManagers;
+using Managers = DrasaNia.Managers;
 
 namespace DrasaNia
 {

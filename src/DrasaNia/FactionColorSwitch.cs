@@ -10,7 +10,7 @@ namespace DrasaNia
         public void Init()
         {
             // Every faction other than Humans gets the evolved colour.
-            spriteToChange.color = GameManager.PlayerData.Faction == Faction.Humans ? GUIManager.humanFactionColor : GUIManager.evolvedFactionColor;
+            spriteToChange.color = GameManager.PlayerData.Faction == Faction.Human ? GUIManager.humanFactionColor : GUIManager.evolvedFactionColor;
         }
     }
 }

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 
-using Managers = DrasaNia.GameManagers;
+using Managers = DrasaNia.Managers;
 
 namespace DrasaNia 
 {
@@ -55,7 +55,7 @@ namespace DrasaNia
 		/// <summary>
 		/// Matching is exact and case-sensitive; any other input, null included, throws.
 		/// </summary>
-		public static Faction ParseFaction(string factionName)
+		public static Faction ParseFaction(this string factionName)
 		{
 			if (factionName == Faction.Human.ToParameterString())
 			{

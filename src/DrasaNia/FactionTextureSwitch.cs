@@ -12,7 +12,7 @@ namespace DrasaNia
         public void OnEnable()
         {
             // Every faction other than Humans gets the evolved sprite.
-            spriteToChange.sprite2D = GameManager.PlayerData.Faction == Faction.Humans ? humanSprite : evolvedSprite;
+            spriteToChange.sprite2D = GameManager.PlayerData.Faction == Faction.Human ? humanSprite : evolvedSprite;
         }
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Gamelogic;
-using Managers;
 using UnityEngine;
 using System.Collections;
 

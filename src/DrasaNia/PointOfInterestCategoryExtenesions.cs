@@ -87,7 +87,7 @@ namespace DrasaNia
             return PointOfInterestCategory.Other;
         }
 
-        public static PointOfInterestCategory IntToCategory(int n)
+        public static PointOfInterestCategory IntToCategory(this int n)
         {
             // Unknown ids give Other instead of throwing, so unmapped data ids still get a
             // category.

@@ -35,7 +35,7 @@ namespace DrasaNia
 			int maxEnergy = area.energy;
 
 			foreach (var poi in area.PointsOfInterest) {
-				if (poi.category == POICategory.BANK) {
+				if (poi.category == PointOfInterestCategory.Bank) {
 
 					BankDetails bankDetails = Game.BankDetails[poi.id];
 					foreach (var holder in bankDetails.accountHolders) {

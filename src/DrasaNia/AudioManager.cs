@@ -1,0 +1,6 @@
+namespace DrasaNia
+{
+	public class AudioManager : GameBehaviour
+	{
+	}
+}

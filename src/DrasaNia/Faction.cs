@@ -1,0 +1,8 @@
+namespace DrasaNia
+{
+	public enum Faction
+	{
+		Human,
+		Evolved
+	}
+}

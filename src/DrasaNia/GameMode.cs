@@ -1,0 +1,10 @@
+namespace DrasaNia
+{
+	public enum GameMode
+	{
+		None,
+		Menus,
+		Tutorial,
+		Game
+	}
+}

@@ -1,0 +1,10 @@
+namespace DrasaNia
+{
+	public enum PopupButtonPosition
+	{
+		TopLeft,
+		TopRight,
+		BottomLeft,
+		BottomRight
+	}
+}

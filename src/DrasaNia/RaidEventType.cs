@@ -1,0 +1,9 @@
+namespace DrasaNia
+{
+	public enum RaidEventType
+	{
+		Start,
+		End,
+		Block
+	}
+}

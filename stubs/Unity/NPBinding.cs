@@ -1,0 +1,19 @@
+// Stand-in for the native push-notification plug-in (a device feature, not rebuilt): registration
+// is only logged.
+using UnityEngine;
+
+public static class NPBinding
+{
+	public class NotificationServiceBinding
+	{
+		public bool Registered { get; private set; }
+
+		public void RegisterForRemoteNotifications()
+		{
+			Registered = true;
+			Debug.Log("Registered for remote notifications.");
+		}
+	}
+
+	public static readonly NotificationServiceBinding NotificationService = new NotificationServiceBinding();
+}

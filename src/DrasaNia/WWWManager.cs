@@ -14,9 +14,12 @@ namespace DrasaNia
 {
 	public class WWWManager :GameBehaviour
 	{
-		private const string Server = "http://203.0.113.10:3000/";
+		[Header("Servers")]
+		public string server = "http://203.0.113.10:3000/";
+		public string buildingTileUrl = "http://vector.mapzen.com/osm/buildings/{0}/{1}/{2}.json?api_key=YOUR_MAPZEN_API_KEY";
+
 		private const string Root = "api/";
-		private const string Base = Server + Root;
+		private string Base { get { return server + Root; } }
 
 		private const string HeaderName = "x-drasania-api";
 
@@ -183,7 +186,7 @@ namespace DrasaNia
 			float lRadians = 0.017453292f * location.Lattitude;
 			int y = Mathf.FloorToInt((float)(tilesPerRow * (1 - (Mathf.Log(Mathf.Tan(lRadians) + Sec(lRadians)) / Mathf.PI)) / 2));
 
-			string url = string.Format("http://vector.mapzen.com/osm/buildings/{0}/{1}/{2}.json?api_key=YOUR_MAPZEN_API_KEY", zoom, x, y);
+			string url = string.Format(buildingTileUrl, zoom, x, y);
 			Console.Log(ConsoleMessageType.WWW, location.ToString());
 			Console.Log(ConsoleMessageType.WWW, url);
 

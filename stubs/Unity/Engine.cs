@@ -489,7 +489,7 @@ namespace UnityEngine
 		/// Public or [SerializeField] instance fields, not readonly, of the type and its bases up to
 		/// the engine's own base classes.
 		/// </summary>
-		internal static IEnumerable<FieldInfo> SerializedFields(Type type)
+		public static IEnumerable<FieldInfo> SerializedFields(Type type)
 		{
 			for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 			{

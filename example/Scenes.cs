@@ -141,6 +141,10 @@ namespace Example
 
 			Fill(Add<MeshBuildingGenerator>(managersObject, "Buildings"));
 			Add<TestPolyData>(managersObject, "TestPolyData");
+			var screenshot = Add<ScreenShotTaker>(managersObject, "ScreenShotTaker");
+			screenshot.baseName = "screenshot";
+			screenshot.keyCode = KeyCode.F12;
+			screenshot.superSize = 1;
 			var loader = Add<SceneLoader>(managersObject, "SceneLoader");
 			loader.sceneLockPrefab = Prefab("SceneLock").AddComponent<SceneLoadLock>();
 		}

@@ -168,6 +168,10 @@ namespace Example
 
 		private static object Convert(string text, System.Type type)
 		{
+			if (text == "\"\"")
+			{
+				return "";
+			}
 			if (type.IsEnum)
 			{
 				return Enum.Parse(type, text, true);

@@ -62,7 +62,7 @@ namespace Example
 			var server = options.Server.TrimEnd('/') + "/";
 			managers.wwwManager.server = server;
 			managers.wwwManager.buildingTileUrl = server + "osm/buildings/{0}/{1}/{2}.json";
-			//PUBNUB managers.pubnubManager.origin = new Uri(server).Authority;
+			managers.pubnubManager.origin = new Uri(server).Authority;
 
 			// Map navigation: the camera looks down at its child on the ground.
 			var mapObject = new GameObject("Map");

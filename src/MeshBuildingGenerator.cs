@@ -51,9 +51,8 @@ public class MeshBuildingGenerator : Singleton<MeshBuildingGenerator>
             instanceMR.sharedMaterial = buildingMaterial;
             building.transform.parent = this.transform;
 
-            // Every feature receives the same height scale, which overwrites any per-feature
-            // height.
-            featureInfo[i].height = heightScale;
+            // Every feature receives the same height scale, which multiplies its own height.
+            featureInfo[i].SetHeightScale(heightScale);
             featureInfo[i].baseHeight = baseHeight;
 
             instanceMF.mesh.Clear();

@@ -446,11 +446,10 @@ namespace DrasaNia
 		{
             Console.Log(ConsoleMessageType.Game, "Updating otherPlayerData information for " + playerData.nickName);
 			PlayerData playerDataToUpdate;
-			// The local player's incoming data is written back onto that same object, so the
-			// fields below change only the argument and not this.playerData.
+			// The local player's incoming data is written onto this.playerData.
 			if (playerData.ID == this.playerData.ID)
 			{
-				playerDataToUpdate = playerData;
+				playerDataToUpdate = this.playerData;
 			}
 			else
 			{

@@ -68,9 +68,9 @@ namespace UnityEngine
 		/// </summary>
 		public static void Reset()
 		{
-			foreach (var go in objects.ToList())
+			foreach (var go in objects.Where(o => o.transform.parent == null).ToList())
 			{
-				go.MarkDestroyed();
+				DestroyNow(go);
 			}
 			objects.Clear();
 			coroutines.Clear();
@@ -79,6 +79,7 @@ namespace UnityEngine
 			keysDown.Clear();
 			MainThread.Clear();
 			pendingLevel = null;
+			LoadedLevel = null;
 			QuitRequested = false;
 			Time.time = 0;
 			Time.timeSinceLevelLoad = 0;

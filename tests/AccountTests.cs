@@ -1,0 +1,173 @@
+using DrasaNia;
+using Gamelogic;
+using UnityEngine;
+using Xunit;
+using Managers = DrasaNia.Managers;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Account, team and building jobs against the server stand-in (J5, J9, J10, J11, J12, J14, J24).
+/// </summary>
+public class AccountTests
+{
+	[Fact]
+	public void ReferralCodeEmptyIgnoredInvalidRefusedValidTakesReferrersFaction()
+	{
+		using var session = new Session().StartMain();
+		var referrer = Accounts.SignUp(session.Server, "referrer", "evolved");
+		session.UntilScreenShows("[video introVideo PLAYING]");
+		session.Run("call StopVideo OnClick");
+
+		session.Run("call FactionSelectionPanel Join");
+		session.Wait(0.5f);
+		Assert.Contains("[factionSelection]", session.Screen());
+		Assert.DoesNotContain("[messageBox]", session.Screen());
+
+		session.Run("type FactionSelectionPanel.referralCodeInput nosuchcode");
+		session.Run("call FactionSelectionPanel Join");
+		session.UntilScreenShows("The referral code you entered is invalid.");
+		session.Run("call MessageBox OnOK");
+
+		session.Run("type FactionSelectionPanel.referralCodeInput " + referrer);
+		session.Run("call FactionSelectionPanel Join");
+		session.Until(() => Managers.GameManager.GameMode == GameMode.Tutorial);
+		Assert.Equal(Faction.Evolved, Managers.GameManager.PlayerData.Faction);
+	}
+
+	[Fact]
+	public void SignInSearchesTeamsOnFirstStartAndWrongPasswordReturnsToFactionSelection()
+	{
+		using var session = new Session();
+		Accounts.SignUp(session.Server, "bob");
+		session.SignIn("bob", "wrong");
+		session.Until(() => !Managers.GUIManager.signIn.gameObject.activeSelf, what: "the refused sign-in");
+		Assert.Contains("[factionSelection]", session.Screen());
+
+		session.Run("call GUIManager ShowSignIn");
+		session.Run("type SignInPanel.password1Input secret");
+		session.Run("call SignInPanel SubmitData");
+		session.UntilScreenShows("[joinTeamPanel]");
+		Assert.Equal("CHAT_T523N48E_R52N4E_C10N0E", Managers.GameManager.City);
+		Assert.Equal("chat_c10n0e", Managers.PubnubManager.NationalChannel);
+		Assert.Contains("No teams found in your area", session.Screen());
+	}
+
+	[Fact]
+	public void LaterStartLogsInByItselfAndEntersTheGame()
+	{
+		using var session = new Session();
+		Accounts.SignUp(session.Server, "carol");
+		session.EnterGame("carol");
+		Assert.Equal("carol", Managers.GameManager.PlayerData.nickName);
+		Assert.Contains("[hud]", session.Screen());
+		Assert.Contains("areas ", session.Map());
+	}
+
+	[Fact]
+	public void TeamsOfOwnFactionListedAndJoinedOrCreated()
+	{
+		using var session = new Session();
+		Accounts.SignUp(session.Server, "dave");
+		CreateTeam(session, Accounts.SignUp(session.Server, "erin"), "Canal Crew");
+		CreateTeam(session, Accounts.SignUp(session.Server, "frank", "evolved"), "Dam Drones");
+		session.SignIn("dave", "secret");
+		session.UntilScreenShows("[joinTeamPanel]");
+		Assert.Contains("FOUND THESE TEAMS IN CHAT_T523N48E_R52N4E_C10N0E", session.Screen());
+		var teams = Object.FindObjectsOfType<TeamItem>();
+		Assert.Equal("Canal Crew", Assert.Single(teams).teamNameLabel.text);
+
+		session.Run("call ListButton OnClick");
+		session.UntilScreenShows("[inviteFriendsPanel]");
+		Assert.Equal("Canal Crew", Managers.GameManager.Team.name);
+
+		session.Run("call GUIManager ShowCreateTeamPanel");
+		session.Run("call CreateTeamPanel SubmitData");
+		Assert.Contains("Team name cannot be empty", session.Screen());
+		session.Run("call MessageBox OnOK");
+		session.Run("type CreateTeamPanel.teamName Harbour");
+		session.Run("call CreateTeamPanel SubmitData");
+		Assert.Contains("Team description cannot be empty", session.Screen());
+		session.Run("call MessageBox OnOK");
+		session.Run("type CreateTeamPanel.description Docks");
+		session.Run("call CreateTeamPanel SubmitData");
+		session.UntilScreenShows("[inviteFriendsPanel]");
+	}
+
+	private static void CreateTeam(Session session, string userId, string name)
+	{
+		using var client = new HttpClient(new HttpClientHandler { CookieContainer = new System.Net.CookieContainer() }) { BaseAddress = new Uri(session.Server.Url) };
+		var email = (string)System.Text.Json.Nodes.JsonNode.Parse(client.GetStringAsync("api/user/details?ids=" + userId).Result)["users"][0]["username"] + "@example.org";
+		client.PostAsync("api/user/login", new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = email, ["password"] = "secret" })).Wait();
+		client.PostAsync("api/team/create", new FormUrlEncodedContent(new Dictionary<string, string> { ["name"] = name, ["lat"] = "52.37", ["lon"] = "4.89" })).Wait();
+	}
+
+	[Fact]
+	public void InvitesAreCheckedCountedDownAndTheLastStartsTheGame()
+	{
+		var contacts = Path.GetTempFileName();
+		File.WriteAllLines(contacts, new[] { "Gina,Green,gina@example.org", "Hank,Hill" });
+		using var session = new Session(configure: o => o.ContactsFile = contacts);
+		Accounts.SignUp(session.Server, "ivy");
+		session.SignIn("ivy", "secret");
+		session.UntilScreenShows("[joinTeamPanel]");
+		session.Run("call GUIManager ShowInviteFriendsPanel");
+		Assert.Contains("Number of invites remaining: 10", session.Screen());
+		Assert.Equal("gina@example.org", Assert.Single(Object.FindObjectsOfType<ContactItem>()).contactEmailLabel.text);
+
+		session.Run("type InviteFriendsPanel.email friend.example.org");
+		session.Run("call InviteFriendsPanel Invite");
+		Assert.Contains("Not a valid email adress.", session.Screen());
+		session.Run("call MessageBox OnOK");
+
+		session.Run("call ListButton:inviteButton OnClick");
+		session.UntilScreenShows("An invitation has been sent to gina@example.org");
+		Assert.Contains("Number of invites remaining: 9", session.Screen());
+		session.Run("call MessageBox OnOK");
+
+		var panel = Managers.GUIManager.inviteFriendsPanel;
+		panel.invitesLeft = 0;
+		session.Run("call InviteFriendsPanel Invite");
+		Assert.Contains("You don't have any invites left.", session.Screen());
+		session.Run("call MessageBox OnOK");
+		panel.invitesLeft = 1;
+		session.Run("type InviteFriendsPanel.email friend@example.org");
+		session.Run("call InviteFriendsPanel Invite");
+		session.UntilScreenShows("An invitation has been sent to friend@example.org");
+		session.Run("call MessageBox OnOK");
+		session.Until(() => Managers.Game.GameStarted && Managers.GameManager.GameMode == GameMode.Game, what: "the game to start");
+		Assert.Equal(RunMode.Game, Managers.GameManager.RunMode);
+		File.Delete(contacts);
+	}
+
+	[Fact]
+	public void TileAroundTheCameraBecomesBuildingMeshes()
+	{
+		using var session = new Session();
+		Accounts.SignUp(session.Server, "jack");
+		session.EnterGame("jack");
+		var generator = Singleton<MeshBuildingGenerator>.Instance;
+		session.Until(() => Managers.GameManager.FeatureData != null && generator.transform.childCount == Managers.GameManager.FeatureData.Count);
+		Assert.InRange(generator.transform.childCount, 3, 8);
+		var mesh = generator.transform.GetChild(0).GetComponent<MeshFilter>().mesh;
+		Assert.Equal(8, mesh.vertexCount);
+		Assert.True(mesh.vertices.Take(4).All(v => v.y > 0) && mesh.vertices.Skip(4).All(v => v.y == 0));
+		var camera = Managers.GameManager.GetCameraGeoLocation();
+		var corner = Managers.Game.Map[mesh.vertices[4]];
+		Assert.True(Mathf.Abs(corner.Longitude - camera.Longitude) < 0.02f && Mathf.Abs(corner.Lattitude - camera.Lattitude) < 0.02f);
+	}
+
+	[Fact]
+	public void LogoutReturnsToFactionSelectionAndCompleteResetClearsSavedData()
+	{
+		using var session = new Session();
+		Accounts.SignUp(session.Server, "kim");
+		session.EnterGame("kim");
+		session.Run("call WWWManager Logout");
+		session.UntilScreenShows("[factionSelection]");
+
+		session.Run("call GameManager CompleteReset");
+		session.Until(() => Managers.GUIManager != null && !Managers.Game.GameStarted);
+		Assert.False(PlayerPrefs.HasKey("drasania.email"));
+		session.UntilScreenShows("[video introVideo PLAYING]");
+	}
+}

@@ -170,4 +170,75 @@ public class AccountTests
 		Assert.False(PlayerPrefs.HasKey("drasania.email"));
 		session.UntilScreenShows("[video introVideo PLAYING]");
 	}
+	/// <summary>
+	/// The sign-up form, as the tutorial's last step opens it.
+	/// </summary>
+	private static Session OpenSignup(Session session)
+	{
+		session.StartMain();
+		session.UntilScreenShows("[video introVideo PLAYING]");
+		session.Run("call StopVideo OnClick");
+		session.Run("call GameManager ChooseFaction Evolved");
+		session.Until(() => Managers.Game.GameStarted, what: "the tutorial map");
+		session.Run("call GUIManager ShowSignup \"\"");
+		return session;
+	}
+
+	[Fact]
+	public void SignupChecksFieldsAsksForTermsThenSignsUpStoresLoginAndLogsIn()
+	{
+		using var session = OpenSignup(new Session());
+		Accounts.SignUp(session.Server, "taken");
+		session.Run("type SignupPanel.nicknameInput Liz");
+		session.Run("call SignupPanel SubmitData");
+		Assert.Contains("Nick name must be at least 4 characters", session.Screen());
+		session.Run("type SignupPanel.nicknameInput Lizzy");
+		session.Run("type SignupPanel.emailInput lizzy.example.org");
+		session.Run("call SignupPanel SubmitData");
+		Assert.Contains("Not a valid email adress.", session.Screen());
+		session.Run("type SignupPanel.emailInput taken@example.org");
+		session.Run("type SignupPanel.password1Input abc");
+		session.Run("call SignupPanel SubmitData");
+		Assert.Contains("Password must be at least 4 characters", session.Screen());
+		session.Run("type SignupPanel.password1Input abcd!");
+		Assert.Equal("abcd", Managers.GUIManager.signup.password1Input.value);
+
+		session.Run("call SignupPanel SubmitData");
+		Assert.Contains("By signing up you accept our terms", session.Screen());
+		session.Run("call MessageBox OnCancel");
+		session.Wait(1);
+		Assert.DoesNotContain("[joinTeamPanel]", session.Screen());
+
+		session.Run("call SignupPanel SubmitData");
+		session.Run("call MessageBox OnOK");
+		session.UntilScreenShows("Email already in use");
+		session.Run("call MessageBox OnOK");
+
+		session.Run("type SignupPanel.emailInput lizzy@example.org");
+		session.Run("call SignupPanel SubmitData");
+		session.Run("call MessageBox OnOK");
+		session.UntilScreenShows("[joinTeamPanel]");
+		Assert.Equal("lizzy@example.org", PlayerPrefs.GetString("drasania.email"));
+		Assert.Equal(Faction.Evolved, Managers.GameManager.PlayerData.Faction);
+	}
+
+	[Fact]
+	public void FacebookSignupTakesTheAccountsEmailAndRefusesAnAccountWithout()
+	{
+		using (var session = OpenSignup(new Session(configure: o => { o.FacebookAccount = true; o.FacebookEmail = null; })))
+		{
+			session.Run("call SignupPanel OnSignupWithFacebookButtonClicked");
+			session.UntilScreenShows("Facebook account has no email address associated.");
+		}
+
+		using (var session = OpenSignup(new Session(configure: o => { o.FacebookAccount = true; o.FacebookEmail = "mia@example.org"; })))
+		{
+			session.Run("type SignupPanel.nicknameInput MiaMia");
+			session.Run("call SignupPanel OnSignupWithFacebookButtonClicked");
+			session.UntilScreenShows("By signing up you accept our terms");
+			Assert.Equal("mia@example.org", Managers.GUIManager.signup.emailInput.value);
+			session.Run("call MessageBox OnOK");
+			session.UntilScreenShows("[joinTeamPanel]");
+		}
+	}
 }

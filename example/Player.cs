@@ -126,16 +126,16 @@ namespace Example
 
 		/// <summary>
 		/// The active components of that type; "Type:text" picks the one whose object or labels
-		/// show that text (a button among several).
+		/// show that text (a button among several); "_" in the text stands for a space.
 		/// </summary>
 		public static List<Component> Find(string selector)
 		{
-			var parts = selector.Split(new[] { ':' }, 2);
+			var parts = selector.Replace('_', ' ').Split(new[] { ':' }, 2);
 			var found = UnityEngine.Object.FindObjectsOfType<Component>().Where(c => c.GetType().Name == parts[0]).ToList();
 			if (parts.Length > 1)
 			{
 				found = found.Where(c => c.name.Equals(parts[1], StringComparison.OrdinalIgnoreCase)
-					|| c.GetComponentsInChildren<UILabel>().Any(l => l.text.Equals(parts[1], StringComparison.OrdinalIgnoreCase))).ToList();
+					|| c.GetComponentsInChildren<UILabel>().Any(l => l.text.Equals(parts[1].Replace('_', ' '), StringComparison.OrdinalIgnoreCase))).ToList();
 			}
 			return found;
 		}

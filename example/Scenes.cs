@@ -75,10 +75,10 @@ namespace Example
 			var gui = managers.guiManager;
 			gui.humanFactionColor = new Color(0.2f, 0.5f, 1f);
 			gui.evolvedFactionColor = new Color(0.9f, 0.3f, 0.1f);
-			gui.popupIcons = PopupIconNames.Select(n => new Sprite(n)).ToList();
-			gui.teamAvatars = Enumerable.Range(1, 4).Select(i => new Sprite("avatar_" + i)).ToList();
+			gui.popupIcons = PopupIconNames.Select(n => (Sprite)Art(typeof(Sprite), n)).ToList();
+			gui.teamAvatars = Enumerable.Range(1, 4).Select(i => (Sprite)Art(typeof(Sprite), "avatar_" + i)).ToList();
 			gui.poiCategoryDatas = Enum.GetValues(typeof(PointOfInterestCategory)).Cast<PointOfInterestCategory>()
-				.Select(c => new POICategoryData { name = c.ToString(), category = c, icon = new Sprite("poi_" + c.ToDataString()) }).ToList();
+				.Select(c => new POICategoryData { name = c.ToString(), category = c, icon = (Sprite)Art(typeof(Sprite), "poi_" + c.ToDataString()) }).ToList();
 			gui.mapCamera = camera.GetComponent<Camera>();
 			Fill(gui);
 			Fill(gui.factionSelection.AddComponent<FactionSelectionPanel>());
@@ -162,6 +162,23 @@ namespace Example
 
 		#region Scene building helpers
 
+		private static readonly Dictionary<string, UnityEngine.Object> art = new Dictionary<string, UnityEngine.Object>();
+
+		/// <summary>
+		/// Blank placeholder art, one asset a name, shared by every scene load as the engine's assets
+		/// are.
+		/// </summary>
+		public static UnityEngine.Object Art(System.Type type, string name)
+		{
+			UnityEngine.Object asset;
+			if (!art.TryGetValue(type.Name + "/" + name, out asset))
+			{
+				asset = type == typeof(Sprite) ? new Sprite(name) : type == typeof(Material) ? (UnityEngine.Object)new Material { name = name } : new Texture2D(1, 1) { name = name };
+				art[type.Name + "/" + name] = asset;
+			}
+			return asset;
+		}
+
 		public static GameObject Child(GameObject parent, string name)
 		{
 			var child = new GameObject(name);
@@ -196,17 +213,9 @@ namespace Example
 					continue;
 				}
 				var name = field.Name;
-				if (type == typeof(Sprite))
+				if (type == typeof(Sprite) || typeof(Texture).IsAssignableFrom(type) || type == typeof(Material))
 				{
-					field.SetValue(component, new Sprite(name));
-				}
-				else if (typeof(Texture).IsAssignableFrom(type))
-				{
-					field.SetValue(component, new Texture2D(1, 1) { name = name });
-				}
-				else if (type == typeof(Material))
-				{
-					field.SetValue(component, new Material { name = name });
+					field.SetValue(component, Art(type, name));
 				}
 				else if (type == typeof(GameObject))
 				{

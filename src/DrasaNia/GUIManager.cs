@@ -163,6 +163,7 @@ namespace DrasaNia
         {
             new PopupMenuItem<Area>("Info","info",PopupButtonPosition.TopRight,(a) => GameBehaviour.GUIManager.ShowAreaInfo(a)),
             new PopupMenuItem<Area>("Harvest","harvest", PopupButtonPosition.BottomLeft, (a) => GameBehaviour.WWWManager.TransferBaseToPlayer(a.id, false)),
+            new PopupMenuItem<Area>("Transfer to Base","deposit", PopupButtonPosition.BottomRight, (a) => GameBehaviour.WWWManager.TransferPlayerToBase(a.id)),
         };
         private readonly PopupSettings<Area> claimAreaPopup = new PopupSettings<Area>()
         {

@@ -238,8 +238,8 @@ namespace DrasaNia
                 var area = gameGrid[id];
                 if (IsPlayerInArea(area))
                 {
-                    GUIManager.ShowAreaPopup(area);
                     TutorialManager.NotifiyOnAreaClick();
+                    GUIManager.ShowAreaPopup(area);
                 }
             }
             else if (GameManager.GameMode == GameMode.Game)

@@ -62,6 +62,7 @@ namespace DrasaNia
 				if(GameManager.GameMode == GameMode.Tutorial) {
 					if(TutorialManager.CurrentStep == TutorialStep.Step4_1 && item.Label == "Claim" ||
 					   TutorialManager.CurrentStep == TutorialStep.Step5_1 && item.Label == "Harvest" ||
+					   TutorialManager.CurrentStep == TutorialStep.Step6_1 && item.Label == "Transfer to Base" ||
 					   TutorialManager.CurrentStep == TutorialStep.Step7_2 && item.Label == "Block Raid" ||
 					   TutorialManager.CurrentStep == TutorialStep.Step8_1 && item.Label == "Start Raid") {
 						newMenu.GetComponentInChildren<TweenColor>().PlayForward();

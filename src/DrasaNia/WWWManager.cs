@@ -548,7 +548,7 @@ namespace DrasaNia
 			{
 				if (GameBehaviour.TutorialManager.CanRaid())
 				{
-					handleResponse(new RaidData{coinRate = 2, energyRate = 2});
+					handleResponse(new RaidData{isBeingRaided = true, coinRate = 2, energyRate = 2});
 					GameBehaviour.TutorialManager.NotifyRaided();
 				}
 			}

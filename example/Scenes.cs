@@ -115,7 +115,7 @@ namespace Example
 			Add<DisableGameInfoPopupBoxes>(gui.gameInfoPopupBoxes.gameObject, "Dismiss").gameInfoPopupBoxes = gui.gameInfoPopupBoxes;
 			Add<TutorialButton>(gui.messageBox.gameObject, "TutorialButton");
 			foreach (var panel in new[] { gui.factionSelection, gui.inviteFriendsPanel.gameObject, gui.joinTeamPanel.gameObject, gui.messageBox.gameObject,
-				gui.signIn.gameObject, gui.signup.gameObject, gui.splashScreen.gameObject, gui.createTeamPanel.gameObject, gui.hud, gui.chatPanel.gameObject,
+				gui.signIn.gameObject, gui.signup.gameObject, gui.splashScreen.gameObject, gui.createTeamPanel.gameObject, gui.hud,
 				gui.debugPanel, gui.bankPanel.gameObject, gui.popupMenu.gameObject, gui.gameInfoPopupBoxes.gameObject, gui.raidBarGameObject,
 				gui.areaSelector.gameObject, gui.videoManager.introVideo.gameObject })
 			{

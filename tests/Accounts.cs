@@ -51,6 +51,7 @@ public static class Accounts
 		session.UntilScreenShows("[video introVideo PLAYING]");
 		session.Run("call StopVideo OnClick");
 		session.Run("call GameManager ChooseFaction " + faction);
+		session.Until(() => DrasaNia.Managers.Game.GameStarted, what: "the tutorial map");
 		session.Run("call GUIManager ShowSignIn");
 		session.Run("type SignInPanel.emailInput " + name + "@example.org");
 		session.Run("type SignInPanel.password1Input " + password);

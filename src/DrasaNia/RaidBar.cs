@@ -126,8 +126,8 @@ namespace DrasaNia
 			currentTime = Mathf.Clamp(currentTime, 0, startTime);
 			
 			backgroundBarSprite.width = maxBarWidth - (Mathf.RoundToInt(Mathf.Lerp (minBarWidth, maxBarWidth, (currentTime / startTime))));
-			// Minutes are rounded, not truncated, so 90 seconds shows as 2:30.
-			minutes = Mathf.RoundToInt((currentTime / 60.0f));
+			// Whole minutes left, truncated, so 90 seconds shows as 1:30.
+			minutes = Mathf.FloorToInt(currentTime / 60.0f);
 			
 			// Single-digit seconds get a leading zero, e.g. 5 becomes "05".
 			if (Mathf.RoundToInt (currentTime % 60) < 10) {

@@ -130,7 +130,8 @@ namespace BestHTTP
 		{
 			HttpRequestMessage message = BuildMessage();
 			HttpClient client = HTTPManager.Client;
-			Task.Run(() => Run(client, message));
+			int generation = UnityEngine.MainThread.Generation;
+			Task.Run(() => Run(client, message, generation));
 		}
 
 		private HttpRequestMessage BuildMessage()
@@ -154,7 +155,7 @@ namespace BestHTTP
 			return message;
 		}
 
-		private async Task Run(HttpClient client, HttpRequestMessage message)
+		private async Task Run(HttpClient client, HttpRequestMessage message, int generation)
 		{
 			HTTPResponse response = null;
 
@@ -184,7 +185,7 @@ namespace BestHTTP
 			if (callback != null)
 			{
 				HTTPResponse finalResponse = response;
-				UnityEngine.MainThread.Enqueue(() => callback(this, finalResponse));
+				UnityEngine.MainThread.Enqueue(() => callback(this, finalResponse), generation);
 			}
 		}
 

@@ -17,9 +17,22 @@ namespace UnityEngine
 	{
 		private static readonly ConcurrentQueue<Action> queue = new ConcurrentQueue<Action>();
 
+		/// <summary>
+		/// Counts the player's restarts: work begun before one is not delivered after it.
+		/// </summary>
+		public static int Generation { get; private set; }
+
 		public static void Enqueue(Action action)
 		{
 			queue.Enqueue(action);
+		}
+
+		public static void Enqueue(Action action, int generation)
+		{
+			if (generation == Generation)
+			{
+				queue.Enqueue(action);
+			}
 		}
 
 		internal static void RunPending()
@@ -33,6 +46,7 @@ namespace UnityEngine
 
 		internal static void Clear()
 		{
+			Generation++;
 			Action action;
 			while (queue.TryDequeue(out action)) { }
 		}

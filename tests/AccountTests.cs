@@ -68,8 +68,10 @@ public class AccountTests
 	{
 		using var session = new Session();
 		Accounts.SignUp(session.Server, "dave");
-		CreateTeam(session, Accounts.SignUp(session.Server, "erin"), "Canal Crew");
-		CreateTeam(session, Accounts.SignUp(session.Server, "frank", "evolved"), "Dam Drones");
+		Accounts.SignUp(session.Server, "erin");
+		CreateTeam(session, "erin", "Canal Crew");
+		Accounts.SignUp(session.Server, "frank", "evolved");
+		CreateTeam(session, "frank", "Dam Drones");
 		session.SignIn("dave", "secret");
 		session.UntilScreenShows("[joinTeamPanel]");
 		Assert.Contains("FOUND THESE TEAMS IN CHAT_T523N48E_R52N4E_C10N0E", session.Screen());
@@ -93,11 +95,9 @@ public class AccountTests
 		session.UntilScreenShows("[inviteFriendsPanel]");
 	}
 
-	private static void CreateTeam(Session session, string userId, string name)
+	private static void CreateTeam(Session session, string user, string name)
 	{
-		using var client = new HttpClient(new HttpClientHandler { CookieContainer = new System.Net.CookieContainer() }) { BaseAddress = new Uri(session.Server.Url) };
-		var email = (string)System.Text.Json.Nodes.JsonNode.Parse(client.GetStringAsync("api/user/details?ids=" + userId).Result)["users"][0]["username"] + "@example.org";
-		client.PostAsync("api/user/login", new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = email, ["password"] = "secret" })).Wait();
+		using var client = Accounts.LogIn(session.Server, user);
 		client.PostAsync("api/team/create", new FormUrlEncodedContent(new Dictionary<string, string> { ["name"] = name, ["lat"] = "52.37", ["lon"] = "4.89" })).Wait();
 	}
 

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Net;
 using System.Text.Json.Nodes;
 using StubServer;
 
@@ -24,6 +25,17 @@ public static class Accounts
 		});
 		var answer = client.PostAsync(server.Url + "api/user/signup", form).Result.Content.ReadAsStringAsync().Result;
 		return (string)JsonNode.Parse(answer)["user"]["_id"];
+	}
+
+	/// <summary>
+	/// Another device logged in as that account, with its own cookies, for the game API's calls.
+	/// </summary>
+	public static HttpClient LogIn(GameServer server, string name)
+	{
+		var client = new HttpClient(new HttpClientHandler { UseProxy = false, CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(server.Url) };
+		var login = new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = name + "@example.org", ["password"] = "secret" });
+		client.PostAsync("api/user/login", login).Result.EnsureSuccessStatusCode();
+		return client;
 	}
 
 	/// <summary>

@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.Net;
 using System.Text.Json.Nodes;
 using DrasaNia;
 using UnityEngine;
@@ -358,8 +357,7 @@ public class MapTests
 		public Device(Session session, string name, string faction = "human")
 		{
 			id = Accounts.SignUp(session.Server, name, faction);
-			client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(session.Server.Url) };
-			Post("user/login", "email", name + "@example.org", "password", "secret");
+			client = Accounts.LogIn(session.Server, name);
 		}
 
 		public JsonNode Post(string call, params string[] fields)

@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.Net;
 using System.Text.Json.Nodes;
 using DrasaNia;
 using UnityEngine;
@@ -81,6 +80,7 @@ public class PubsubTests
     {
         using var s = new Session();
         var pia = Accounts.SignUp(s.Server, "pia", "evolved");
+        Accounts.SignUp(s.Server, "tom");
         Claim(s, "tom", NearArea);
         var paul = Accounts.SignUp(s.Server, "paul");
         s.EnterGame("paul");
@@ -111,7 +111,8 @@ public class PubsubTests
     public void OtherPlayersClaimsAndRaidsUpdateAreasAndRaidIndicators()
     {
         using var s = new Session();
-        var rita = Claim(s, "rita", NearArea, "evolved", NearArea + "_1");
+        var rita = Accounts.SignUp(s.Server, "rita", "evolved");
+        Claim(s, "rita", NearArea, NearArea + "_1");
         var ravi = Accounts.SignUp(s.Server, "ravi");
         Accounts.SignUp(s.Server, "una");
         s.EnterGame("una");
@@ -211,25 +212,18 @@ public class PubsubTests
             .Select(m => JsonNode.Parse((string)m["message"])).ToList();
 
     /// <summary>
-    /// Another player (signed up on first use) claims the area on the server; with a POI, what it
-    /// harvests there is stored in the area. Returns the player's id.
+    /// Another player claims the area on the server; with a POI, what it harvests there is stored
+    /// in the area.
     /// </summary>
-    static string Claim(Session s, string name, string areaId, string faction = "human", string poiId = null)
+    static void Claim(Session s, string name, string areaId, string poiId = null)
     {
-        using var client = new HttpClient(new HttpClientHandler { UseProxy = false, CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(s.Server.Url) };
-        var login = new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = name + "@example.org", ["password"] = "secret" });
-        if (!client.PostAsync("api/user/login", login).Result.IsSuccessStatusCode)
-        {
-            Accounts.SignUp(s.Server, name, faction);
-            client.PostAsync("api/user/login", new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = name + "@example.org", ["password"] = "secret" })).Result.EnsureSuccessStatusCode();
-        }
+        using var client = Accounts.LogIn(s.Server, name);
         Assert.Contains("quadkeyId", client.PostAsync("api/area/claim/" + areaId, null).Result.Content.ReadAsStringAsync().Result);
         if (poiId != null)
         {
             client.PostAsync("api/poi/harvest/" + areaId + "/" + poiId, null).Wait();
             client.PostAsync("api/area/transferResources/to/" + areaId, null).Wait();
         }
-        return (string)JsonNode.Parse(client.GetStringAsync("api/user/me").Result)["user"]["_id"];
     }
 
     #endregion Helpers

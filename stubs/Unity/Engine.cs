@@ -63,7 +63,7 @@ namespace UnityEngine
 		private static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		private static readonly List<Invocation> invocations = new List<Invocation>();
 		private static readonly List<Object> toDestroy = new List<Object>();
-		private static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+		private static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 		internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 		private static string pendingLevel;
 		internal static bool building;
@@ -288,7 +288,7 @@ namespace UnityEngine
 		public static object Call(object target, string method, params object[] args)
 		{
 			var type = target.GetType();
-			var key = type.FullName + "." + method + "/" + args.Length;
+			var key = (type, method, args.Length);
 			MethodInfo info;
 			if (!methods.TryGetValue(key, out info))
 			{

@@ -38,7 +38,7 @@ public class AccountTests
 	public void SignInSearchesTeamsOnFirstStartAndWrongPasswordReturnsToFactionSelection()
 	{
 		using var session = new Session();
-		Accounts.SignUp(session.Server, "bob");
+		Accounts.SignUp(session.Server, "bob", "evolved");
 		session.SignIn("bob", "wrong");
 		session.Until(() => !Managers.GUIManager.signIn.gameObject.activeSelf, what: "the refused sign-in");
 		Assert.Contains("[factionSelection]", session.Screen());
@@ -50,6 +50,7 @@ public class AccountTests
 		Assert.Equal("CHAT_T523N48E_R52N4E_C10N0E", Managers.GameManager.City);
 		Assert.Equal("chat_c10n0e", Managers.PubnubManager.NationalChannel);
 		Assert.Contains("No teams found in your area", session.Screen());
+		Assert.Equal(("bob", Faction.Evolved), (Managers.GameManager.PlayerData.nickName, Managers.GameManager.PlayerData.Faction));
 	}
 
 	[Fact]
@@ -106,10 +107,11 @@ public class AccountTests
 	{
 		var contacts = Path.GetTempFileName();
 		File.WriteAllLines(contacts, new[] { "Gina,Green,gina@example.org", "Hank,Hill" });
-		using var session = new Session(configure: o => o.ContactsFile = contacts);
+		using var session = TutorialTests.PlayToSignup(new Session(configure: o => { o.ContactsFile = contacts; o.Longitude = 13.40f; o.Lattitude = 52.52f; }));
 		Accounts.SignUp(session.Server, "ivy");
 		session.SignIn("ivy", "secret");
 		session.UntilScreenShows("[joinTeamPanel]");
+		Assert.Equal("CHAT_T525N134E_R52N13E_C10N2E", Managers.GameManager.City);
 		session.Run("call GUIManager ShowInviteFriendsPanel");
 		Assert.Contains("Number of invites remaining: 10", session.Screen());
 		Assert.Equal("gina@example.org", Assert.Single(Object.FindObjectsOfType<ContactItem>()).contactEmailLabel.text);
@@ -136,6 +138,8 @@ public class AccountTests
 		session.Run("call MessageBox OnOK");
 		session.Until(() => Managers.Game.GameStarted && Managers.GameManager.GameMode == GameMode.Game, what: "the game to start");
 		Assert.Equal(RunMode.Game, Managers.GameManager.RunMode);
+		var berlin = new GeoLocation(13.40f, 52.52f);
+		session.Until(() => Managers.Game.GetAreaOfGeoLocation(berlin) != null, what: "the first game's grid around the device");
 		File.Delete(contacts);
 	}
 

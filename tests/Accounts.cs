@@ -52,18 +52,17 @@ public static class Accounts
 	}
 
 	/// <summary>
-	/// The sign-in form is reached at the end of the tutorial, after the faction was chosen.
+	/// The sign-in button of faction selection, as on a new device (or of the sign-up form, when
+	/// Main is already open).
 	/// </summary>
-	public static Session SignIn(this Session session, string name, string password, string faction = "Human")
+	public static Session SignIn(this Session session, string name, string password)
 	{
 		if (UnityEngine.Engine.LoadedLevel != "Main")
 		{
 			session.StartMain();
+			session.UntilScreenShows("[video introVideo PLAYING]");
+			session.Run("call StopVideo OnClick");
 		}
-		session.UntilScreenShows("[video introVideo PLAYING]");
-		session.Run("call StopVideo OnClick");
-		session.Run("call GameManager ChooseFaction " + faction);
-		session.Until(() => DrasaNia.Managers.Game.GameStarted, what: "the tutorial map");
 		session.Run("call GUIManager ShowSignIn");
 		session.Run("type SignInPanel.emailInput " + name + "@example.org");
 		session.Run("type SignInPanel.password1Input " + password);

@@ -16,9 +16,9 @@ public class TutorialTests
     /// <summary>
     /// From a first start to the tutorial's first step: the intro video, faction selection, Human.
     /// </summary>
-    static Session StartTutorial()
+    static Session StartTutorial(Session session = null)
     {
-        var s = new Session().StartMain();
+        var s = (session ?? new Session()).StartMain();
         s.UntilScreenShows("[video");
         s.Run("call StopVideo OnClick");
         s.UntilScreenShows("[factionSelection]");
@@ -73,7 +73,18 @@ public class TutorialTests
     [Fact]
     public void StepsRunInOrderToTheSignupForm()
     {
-        using var s = StartTutorial();
+        using var s = PlayToSignup(new Session(configure: o => { o.Longitude = 13.40f; o.Lattitude = 52.52f; }));
+        Assert.Contains("[signup]", s.Screen());
+        var device = DrasaNia.Managers.GameManager.GetPlayerGeoLocation();
+        Assert.True(Mathf.Abs(device.Longitude - 13.40f) < 1e-4f && Mathf.Abs(device.Lattitude - 52.52f) < 1e-4f, "the map is back at the device");
+    }
+
+    /// <summary>
+    /// Plays a new session's tutorial from faction selection to the sign-up form that its end opens.
+    /// </summary>
+    public static Session PlayToSignup(Session session)
+    {
+        var s = StartTutorial(session);
         var home = PlayerArea();
 
         Ok(s);
@@ -125,7 +136,7 @@ public class TutorialTests
         Expect(s, TutorialStep.Step9_1);
 
         s.Run("call MessageBox OnOK");
-        Assert.Contains("[signup]", s.Screen());
+        return s;
     }
 
     [Fact]

@@ -144,6 +144,7 @@ namespace DrasaNia
 			if (CurrentStep == TutorialStep.Step9_1)
 			{
 				var referralCode = GUIManager.factionSelection.GetComponent<FactionSelectionPanel>().referralCodeInput.value;
+				StartCoroutine(GameManager.mapNav.Reset(false, GeoLocation.UnusedMarker));
 				GUIManager.ShowSignup(referralCode ?? string.Empty);
 				return;
 			}

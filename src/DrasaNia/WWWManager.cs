@@ -823,7 +823,7 @@ namespace DrasaNia
 			GameBehaviour.GameManager.City = channels[0].ToUpper();
 			if (GameBehaviour.GameManager.IsFirstTime)
 			{
-				GetTeamsNearby();
+				Get(MakeHandler(PlayerParser, player => { GameBehaviour.GameManager.PlayerData = player; GetTeamsNearby(); }, ShowError), true, "user/me");
 			}
 			else
 			{

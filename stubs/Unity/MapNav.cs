@@ -1,6 +1,6 @@
 // Stand-in for the map navigation plug-in (GPS and map tiles; no tiles are drawn): it takes a fix
-// from the device location, or a fixed location given to Reset, projects it as GeoToUnityMap does
-// (iniRef), follows the device with userLat/userLon and keeps the camera over the user.
+// from the device location, or a fixed location given to Reset, projects the first fix as GeoToUnityMap
+// does (iniRef, kept from then on: a later Reset moves only the user and the camera), follows the device with userLat/userLon and keeps the camera over the user.
 using System.Collections;
 using UnityEngine;
 
@@ -17,6 +17,7 @@ public class MapNav : MonoBehaviour
 	public float userLon;
 
 	private bool fixedLocation;
+	private bool referenced;
 
 	public IEnumerator Reset()
 	{
@@ -41,7 +42,11 @@ public class MapNav : MonoBehaviour
 		{
 			FollowDevice();
 		}
-		iniRef = Project(userLon, userLat);
+		if (!referenced)
+		{
+			iniRef = Project(userLon, userLat);
+			referenced = true;
+		}
 		gpsFix = true;
 		PlaceCamera();
 		ready = true;

@@ -90,6 +90,7 @@ namespace Example
 			{
 				bar.transform.SetParent(gui.hud.transform, false);
 			}
+			gui.bankPanel.transform.SetParent(gui.depositPopup.transform, false);
 			gui.chatPanel.foldButton.AddComponent<UI2DSprite>();
 			var drag = gui.chatPanel.foldButton.AddComponent<DragButton>();
 			drag.chatController = gui.chatPanel.chatAreaController;
@@ -116,7 +117,7 @@ namespace Example
 			Add<TutorialButton>(gui.messageBox.gameObject, "TutorialButton");
 			foreach (var panel in new[] { gui.factionSelection, gui.inviteFriendsPanel.gameObject, gui.joinTeamPanel.gameObject, gui.messageBox.gameObject,
 				gui.signIn.gameObject, gui.signup.gameObject, gui.splashScreen.gameObject, gui.createTeamPanel.gameObject, gui.hud,
-				gui.debugPanel, gui.bankPanel.gameObject, gui.popupMenu.gameObject, gui.gameInfoPopupBoxes.gameObject, gui.raidBarGameObject,
+				gui.debugPanel, gui.popupMenu.gameObject, gui.gameInfoPopupBoxes.gameObject, gui.raidBarGameObject,
 				gui.areaSelector.gameObject, gui.videoManager.introVideo.gameObject })
 			{
 				panel.SetActive(false);

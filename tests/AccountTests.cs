@@ -70,14 +70,14 @@ public class AccountTests
 		using var session = new Session();
 		Accounts.SignUp(session.Server, "dave");
 		Accounts.SignUp(session.Server, "erin");
-		CreateTeam(session, "erin", "Canal Crew");
+		CreateTeam(session, "erin", "Canal Crew", "avatar_2");
 		Accounts.SignUp(session.Server, "frank", "evolved");
-		CreateTeam(session, "frank", "Dam Drones");
+		CreateTeam(session, "frank", "Dam Drones", "avatar_1");
 		session.SignIn("dave", "secret");
 		session.UntilScreenShows("[joinTeamPanel]");
 		Assert.Contains("FOUND THESE TEAMS IN CHAT_T523N48E_R52N4E_C10N0E", session.Screen());
-		var teams = Object.FindObjectsOfType<TeamItem>();
-		Assert.Equal("Canal Crew", Assert.Single(teams).teamNameLabel.text);
+		var team = Assert.Single(Object.FindObjectsOfType<TeamItem>());
+		Assert.Equal(("Canal Crew", "avatar_2"), (team.teamNameLabel.text, team.teamIcon.sprite2D.name));
 
 		session.Run("call ListButton OnClick");
 		session.UntilScreenShows("[inviteFriendsPanel]");
@@ -92,14 +92,16 @@ public class AccountTests
 		Assert.Contains("Team description cannot be empty", session.Screen());
 		session.Run("call MessageBox OnOK");
 		session.Run("type CreateTeamPanel.description Docks");
+		session.Run("call AvatarSelectionWidget SelectAvatar 2");
 		session.Run("call CreateTeamPanel SubmitData");
 		session.UntilScreenShows("[inviteFriendsPanel]");
+		Assert.Equal(("Harbour", "avatar_3"), (Managers.GameManager.Team.name, Managers.GameManager.Team.avatarName));
 	}
 
-	private static void CreateTeam(Session session, string user, string name)
+	private static void CreateTeam(Session session, string user, string name, string avatar)
 	{
 		using var client = Accounts.LogIn(session.Server, user);
-		client.PostAsync("api/team/create", new FormUrlEncodedContent(new Dictionary<string, string> { ["name"] = name, ["lat"] = "52.37", ["lon"] = "4.89" })).Wait();
+		client.PostAsync("api/team/create", new FormUrlEncodedContent(new Dictionary<string, string> { ["name"] = name, ["avatarName"] = avatar, ["lat"] = "52.37", ["lon"] = "4.89" })).Wait();
 	}
 
 	[Fact]
@@ -192,7 +194,7 @@ public class AccountTests
 	public void SignupChecksFieldsAsksForTermsThenSignsUpStoresLoginAndLogsIn()
 	{
 		using var session = OpenSignup(new Session());
-		Accounts.SignUp(session.Server, "taken");
+		var referrer = Accounts.SignUp(session.Server, "taken");
 		session.Run("type SignupPanel.nicknameInput Liz");
 		session.Run("call SignupPanel SubmitData");
 		Assert.Contains("Nick name must be at least 4 characters", session.Screen());
@@ -219,6 +221,12 @@ public class AccountTests
 		session.Run("call MessageBox OnOK");
 
 		session.Run("type SignupPanel.emailInput lizzy@example.org");
+		session.Run("type SignupPanel.referralCodeInput nosuchcode");
+		session.Run("call SignupPanel SubmitData");
+		session.Run("call MessageBox OnOK");
+		session.UntilScreenShows("Invalid referral code");
+		session.Run("call MessageBox OnOK");
+		session.Run("type SignupPanel.referralCodeInput " + referrer);
 		session.Run("call SignupPanel SubmitData");
 		session.Run("call MessageBox OnOK");
 		session.UntilScreenShows("[joinTeamPanel]");
@@ -243,6 +251,11 @@ public class AccountTests
 			Assert.Equal("mia@example.org", Managers.GUIManager.signup.emailInput.value);
 			session.Run("call MessageBox OnOK");
 			session.UntilScreenShows("[joinTeamPanel]");
+
+			// A later start of that device logs in through Facebook, which now has no account.
+			session.Options.FacebookAccount = false;
+			session.Restart();
+			session.UntilScreenShows("No Facebook account on this device.");
 		}
 	}
 }

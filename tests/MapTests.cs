@@ -47,6 +47,12 @@ public class MapTests
 
 		var holder = Assert.Single(game.BankDetails[bank.Id].accountHolders);
 		Assert.Equal(("ann", banked.coin, banked.energy), (holder.userName, holder.coin, holder.energy));
+		var deposits = string.Format("depositsLabel: {0}: {1} coins, {2} energy", bank.Id, banked.coin, banked.energy);
+		session.UntilScreenShows(deposits);
+		session.Run("call GUIManager ToggleDepositPopup");
+		Assert.DoesNotContain(deposits, session.Screen());
+		session.Run("call GUIManager ToggleDepositPopup");
+		Assert.Contains(deposits, session.Screen());
 
 		session.Wait(1);
 		var gui = Managers.GUIManager;
@@ -106,7 +112,7 @@ public class MapTests
 		Assert.Equal((0, 0), (harvested.coins, harvested.energy));
 
 		Gps(session, tiles[bank.AreaId].Corner(2));
-		Assert.Equal("INFO, TRANSFER TO BANK", Popup(session, bank.At));
+		Assert.Equal("INFO, TRANSFER TO BANK, TRANSFER FROM BANK", Popup(session, bank.At));
 		Press(session, bank.At, "TRANSFER TO BANK");
 		session.Until(() => Managers.GameManager.CheckBankDeposit(bank.Id) != null, what: "the deposit");
 		Assert.Equal((0, 0), Carried());
@@ -114,6 +120,11 @@ public class MapTests
 		var box = Managers.GUIManager.gameInfoPopupBoxes.bankBox;
 		Assert.Equal((poi.Coin.ToString(), poi.Energy.ToString()), (box.coinAmount.text, box.energyAmount.text));
 		session.Run("call DisableGameInfoPopupBoxes OnClick");
+		Press(session, bank.At, "TRANSFER TO BANK");
+		session.UntilScreenShows("messageBox/label: Nothing to transfer");
+		session.Run("call MessageBox OnOK");
+		Press(session, bank.At, "TRANSFER FROM BANK");
+		session.Until(() => Carried() == (poi.Coin, poi.Energy), what: "the withdrawal");
 
 		Assert.Equal("INFO", Popup(session, enemy.At));
 	}
@@ -134,7 +145,7 @@ public class MapTests
 
 		Assert.Equal("INFO, HARVEST WITH DRONE", Popup(session, poi.At));
 		Press(session, poi.At, "HARVEST WITH DRONE");
-		Assert.Equal("INFO, DRONE TO BANK", Popup(session, bank.At));
+		Assert.Equal("INFO, DRONE TO BANK, DRONE FROM BANK", Popup(session, bank.At));
 		Press(session, bank.At, "DRONE TO BANK");
 		Assert.Equal("DRONE ALREADY IN USE", Notice());
 		session.Until(() => !drone.IsBusy, what: "the drone back");
@@ -143,11 +154,22 @@ public class MapTests
 		Press(session, bank.At, "DRONE TO BANK");
 		session.Until(() => !drone.IsBusy && Managers.GameManager.CheckBankDeposit(bank.Id) != null, what: "the deposit by drone");
 		Assert.Equal((0, 0), Carried());
+		Press(session, bank.At, "DRONE FROM BANK");
+		session.Until(() => !drone.IsBusy && Carried() == (poi.Coin, poi.Energy), what: "the withdrawal by drone");
 
 		var home = tiles[poi.AreaId].Corner(0);
 		Assert.Equal("INFO, HARVEST WITH DRONE", Popup(session, home));
 		Press(session, home, "HARVEST WITH DRONE");
-		session.Until(() => !drone.IsBusy && Carried() == stock, what: "the harvest from the base by drone");
+		var both = (poi.Coin + stock.coin, poi.Energy + stock.energy);
+		session.Until(() => !drone.IsBusy && Carried() == both, what: "the harvest from the base by drone");
+
+		// A base harvested on foot leaves the drone at its work.
+		Press(session, bank.At, "DRONE TO BANK");
+		Gps(session, tiles[poi.AreaId].Corner(2));
+		Press(session, home, "HARVEST");
+		session.Until(() => Notice() == "0 COINS AND 0 ENERGY HAVE BEEN TRANSFERED FROM BASE.", what: "the harvest on foot");
+		Assert.True(drone.IsBusy, "the drone still out");
+		session.Until(() => !drone.IsBusy && Carried() == (0, 0), what: "the drone's deposit");
 	}
 
 	[Fact]
@@ -174,15 +196,15 @@ public class MapTests
 			Assert.Equal("NO RESOURCES TO RAID IN THE AREA.", Notice());
 
 			// The target holds only the stock (no POIs): the raid lasts until it is taken at 2 a minute,
-			// and the bar shows whole minutes left (100 s as 1:40).
+			// and the bar shows whole minutes and seconds left (just under 2 minutes as 1:59).
 			Gps(session, target.Corner(2));
 			Press(session, target.Corner(0), "START RAID");
 			session.Until(() => gui.raidBarGameObject.activeSelf, what: "the raid bar");
 			Assert.Equal(1, ticks);
 			var minutes = Math.Max(stock.coin, stock.energy) / 2;
-			session.Wait(minutes * 60 - 100);
-			Assert.Equal("1:40", gui.raidBarGameObject.GetComponent<RaidBar>().raidLabel.text);
-			session.Wait(15);
+			session.Wait(minutes * 60 - 119.8f);
+			Assert.Equal("1:59", gui.raidBarGameObject.GetComponent<RaidBar>().raidLabel.text);
+			session.Wait(34.8f);
 			Assert.Equal(2 * minutes - 2, ticks);
 
 			Assert.Equal("INFO, FINISH RAID", Popup(session, target.Corner(0)));

@@ -7,6 +7,11 @@ namespace DrasaNia
 	{
 		public int selectedIndex;
 
+		public void SelectAvatar(int index)
+		{
+			selectedIndex = index;
+		}
+
 		public string SelectedAvatarName
 		{
 			get { return selectedIndex < GUIManager.teamAvatars.Count ? GUIManager.teamAvatars[selectedIndex].name : string.Empty; }

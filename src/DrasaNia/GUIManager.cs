@@ -225,6 +225,7 @@ namespace DrasaNia
             new PopupMenuItem<PointOfInterestData>("Transfer to Bank","deposit",PopupButtonPosition.BottomRight, (p) => {
                 GameBehaviour.WWWManager.TransferMoneyPlayerToBank(p.areaId, p.id, false);
             }),
+            new PopupMenuItem<PointOfInterestData>("Transfer from Bank","harvest",PopupButtonPosition.BottomLeft, (p) => GameBehaviour.WWWManager.TransferMoneyBankToPlayer(p.areaId, p.id, false)),
         };
         private readonly PopupSettings<PointOfInterestData> distantPOIPopup = new PopupSettings<PointOfInterestData>()
         {
@@ -235,6 +236,7 @@ namespace DrasaNia
         {
             new PopupMenuItem<PointOfInterestData>("Info","info",PopupButtonPosition.TopRight,(p) => GameBehaviour.GUIManager.ShowBankInfo(p)),
             new PopupMenuItem<PointOfInterestData>("Drone to Bank","deposit",PopupButtonPosition.BottomRight, (p) => Game.TransferFromPlayerToBankWithDrone(p)),
+            new PopupMenuItem<PointOfInterestData>("Drone from Bank","harvest",PopupButtonPosition.BottomLeft, (p) => Game.TransferFromBankToPlayerWithDrone(p)),
         };
         private readonly PopupSettings<Area> distantAreaPopup = new PopupSettings<Area>()
         {
@@ -339,6 +341,8 @@ namespace DrasaNia
         public void ToggleDepositPopup()
         {
             Console.Log(ConsoleMessageType.Input, "Deposit popup clicked");
+            depositPopupFolded = !depositPopupFolded;
+            bankPanel.gameObject.SetActive(!depositPopupFolded);
         }
 
         public void StartRaidBar(string areaId, RaidData raidData, Action endAction)

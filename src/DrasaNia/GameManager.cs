@@ -293,7 +293,7 @@ namespace DrasaNia
 							id = this.PlayerData.ID,
 							lon = Game.localDrone.Location.Longitude,
 							lat = Game.localDrone.Location.Lattitude,
-							rotation = Game.localDrone.transform.rotation.y,
+							rotation = Game.localDrone.transform.eulerAngles.y,
 						    isDrone = true,
 						    faction = PlayerData.Faction
 						};
@@ -929,6 +929,7 @@ namespace DrasaNia
 				else
 				{
 					var loginData = new LoginData { email = emailNode, password = password };
+					GLPlayerPrefs.SetBool(ProjectScope, FacebookLoginKey, true);
 					GameBehaviour.GUIManager.signup.SubmitDataWithFacebookLogin(loginData);
 				}
 			}

@@ -130,10 +130,10 @@ namespace DrasaNia
 			minutes = Mathf.FloorToInt(currentTime / 60.0f);
 			
 			// Single-digit seconds get a leading zero, e.g. 5 becomes "05".
-			if (Mathf.RoundToInt (currentTime % 60) < 10) {
-				seconds = "0" + Mathf.RoundToInt((currentTime % 60)).ToString();
+			if (Mathf.FloorToInt (currentTime % 60) < 10) {
+				seconds = "0" + Mathf.FloorToInt((currentTime % 60)).ToString();
 			} else {
-				seconds = Mathf.RoundToInt((currentTime % 60)).ToString();
+				seconds = Mathf.FloorToInt((currentTime % 60)).ToString();
 			}
 			raidLabel.text = minutes.ToString() + ":" + seconds;
 		}

@@ -11,7 +11,6 @@ namespace DrasaNia
 		public UIInput password1Input;
 		public UIInput password2Input;
 		public UIInput referralCodeInput;
-		private string referralCode;
 
 		public void Start() {
 			// The referral code field keeps its own input rule.
@@ -50,8 +49,8 @@ namespace DrasaNia
 
 		public void Init(string referralCode, Faction faction) {
 			GetComponent<FactionLookSetter>().UpdateFactionLook (faction);
-			this.referralCode = referralCode;
-			if (GameManager.debugSettings.autoFillSignIn) {
+			referralCodeInput.value = referralCode;
+			if (GameManager.debugSettings.autoFillSignup) {
 				var data = GameManager.debugSettings.defaultSignup.GetSignupData(GameManager.GetPlayerGeoLocation());
 				nicknameInput.value = data.nickname;
 				emailInput.value = data.email;
@@ -115,7 +114,7 @@ namespace DrasaNia
 				email = emailInput.value, 
 				password = password1Input.value,
 				geoPosition = GameManager.GetPlayerGeoLocation(),
-				referralCode = referralCode,
+				referralCode = referralCodeInput.value,
 				deviceID = GameManager.GetDeviceID()
 			};
 			WWWManager.Signup(signupData);

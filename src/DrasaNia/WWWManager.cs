@@ -362,10 +362,9 @@ namespace DrasaNia
 
 		public void CreateTeam(string teamName, string teamDescription, string selectedAvatarName)
 		{
-			Post(
-				(success, json, text)=>{GameBehaviour.GUIManager.ShowInviteFriendsPanel();},
+			Post(MakeHandler(JoinTeamParser, OnJoinTeamSuccess, OnJoinTeamFailure),
 			    true, "team/create",
-			    "name", teamName, "lat", GameBehaviour.GameManager.GetPlayerGeoLocation().Lattitude, "lon",
+			    "name", teamName, "description", teamDescription, "avatarName", selectedAvatarName, "lat", GameBehaviour.GameManager.GetPlayerGeoLocation().Lattitude, "lon",
 			    GameBehaviour.GameManager.GetPlayerGeoLocation().Longitude);
 		}
 
@@ -632,7 +631,7 @@ namespace DrasaNia
 		public void TransferMoneyPlayerToBank(string areaId, string bankPOIId, bool isDrone)
 		{
 			Action<Resources> handleResponse = (Resources data) => OnTransferMoneyPlayerToBankSuccess(areaId, bankPOIId, data, isDrone);
-			Action<string> onError = (string error) => {if(isDrone){ShowError(error); GameBehaviour.Game.localDrone.Return();}};
+			Action<string> onError = (string error) => {ShowError(error); if(isDrone){GameBehaviour.Game.localDrone.Return();}};
 			string url = string.Format("poi/transferToBank/{0}/{1}", areaId, bankPOIId);
 			if (isDrone)
 			{
@@ -663,8 +662,6 @@ namespace DrasaNia
 			{
 				GameBehaviour.Game.localDrone.Return();
 			}
-
-			GameBehaviour.GUIManager.bankPanel.UpdateData();
 		}
 
 		private void OnTransferMoneyBankToPlayerSuccess(string areaId, string bankPOIId, Resources poiData, bool isDrone)
@@ -688,7 +685,7 @@ namespace DrasaNia
 			else
 			{
 				Action<Resources> handleResponse = (Resources data) => OnTransferBaseToPlayerSuccess(data, baseId, isDrone);
-				Action<string> onError = (string error) => {ShowError(error); GameBehaviour.Game.localDrone.Return();} ;
+				Action<string> onError = (string error) => {ShowError(error); if(isDrone){GameBehaviour.Game.localDrone.Return();}} ;
 				string url = string.Format("area/transferResources/from/{0}", baseId);
 				if (isDrone)
 				{
@@ -704,7 +701,10 @@ namespace DrasaNia
 			GameBehaviour.Game.PickupMoney(areaData);
 			GameBehaviour.Game.DecAreaResources(areaID, areaData);
 			GameBehaviour.GUIManager.ShowNotification(string.Format("{0} coins and {1} energy have been transfered from base.", areaData.coins, areaData.energy));
-			GameBehaviour.Game.localDrone.Return();
+			if (isDrone)
+			{
+				GameBehaviour.Game.localDrone.Return();
+			}
 			if (GameBehaviour.GameManager.GameMode != GameMode.Tutorial)
 			{
 				UpdatePlayerData();
@@ -783,7 +783,6 @@ namespace DrasaNia
 
 		private void OnClaimAreaSuccess(string areaClaimed)
 		{
-			GameBehaviour.GameManager.AddClaimedAreaAndWriteIDs(areaClaimed);
 			GameBehaviour.Game.UpdateClaimedArea(areaClaimed);
 			GameBehaviour.GUIManager.ShowNotification("The area has been claimed!");
 			GameBehaviour.PubnubManager.PublishAreaClaimToRaidChannel(areaClaimed);
@@ -793,6 +792,7 @@ namespace DrasaNia
 			}
 			if (GameBehaviour.GameManager.GameMode != GameMode.Tutorial)
 			{
+				GameBehaviour.GameManager.AddClaimedAreaAndWriteIDs(areaClaimed);
 				UpdatePlayerData();
 			}
 		}
@@ -1143,6 +1143,7 @@ namespace DrasaNia
 			                           {
 				                           teamID = (string)teamObj["_id"],
 				                           name = (string)teamObj["name"],
+				                           avatarName = (string)teamObj["avatarName"],
 				                           memberCount = membersObj.Count
 			                           };
 			string faction = (string)teamObj["faction"];
@@ -1304,7 +1305,8 @@ namespace DrasaNia
 				                  totalCoins = json["resourcesTotal"]["coin"].AsInt,
 				                  totalEnergy = json["resourcesTotal"]["energy"].AsInt,
 				                  coinsCarryLimit = json["resourceLimit"]["coin"].AsInt,
-				                  energyCarryLimit = json["resourceLimit"]["energy"].AsInt
+				                  energyCarryLimit = json["resourceLimit"]["energy"].AsInt,
+				                  experience = json["experiencePoint"].AsInt
 			                  };
 
 			return data;
@@ -1328,6 +1330,7 @@ namespace DrasaNia
 		private void OnGetAreasWithPlayerBanksSuccess(List<BankData> banksWithPlayerMoney)
 		{
 			GameBehaviour.GameManager.BanksWithPlayerMoney = banksWithPlayerMoney;
+			GameBehaviour.GUIManager.bankPanel.UpdateData();
 		}
 
 		private List<BankData> GetAreasWithPlayerBanksParser(JSONNode json)

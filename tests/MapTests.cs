@@ -279,7 +279,8 @@ public class MapTests
 	}
 
 	/// <summary>
-	/// Inside or away, own, enemy or unclaimed, raided or not: the popup's buttons (labels as shown).
+	/// The popups that no job's own test reaches: away from an enemy or unclaimed area, its POI or its
+	/// bank, and away from an own area being raided (labels as shown).
 	/// </summary>
 	[Fact]
 	public void PopupFitsPlaceOwnerAndRaid()
@@ -293,29 +294,17 @@ public class MapTests
 		var free = tiles.All.First(t => t != own && t != enemy && t.Pois.Any(p => p.Category != Bank));
 		var bank = tiles.Pois(Bank).First(p => p.AreaId != own.Id && p.AreaId != enemy.Id);
 		ann.Claim(own, tiles.Harvestable.Last());
-		eve.Claim(enemy, tiles.Harvestable.Reverse().Skip(1).First());
+		eve.Claim(enemy);
 		session.EnterGame("ann");
 
-		Assert.Equal("INFO, HARVEST, TRANSFER TO BASE", Popup(session, own.Corner(0)));
 		Assert.Equal("INFO", Popup(session, enemy.Corner(0)));
 		Assert.Equal("INFO", Popup(session, free.Corner(0)));
 		Assert.Equal("INFO", Popup(session, free.Pois.First(p => p.Category != Bank).At));
 		Assert.Equal("INFO", Popup(session, bank.At));
 
 		Gps(session, free.Corner(2));
-		Assert.Equal("INFO, CLAIM", Popup(session, free.Corner(0)));
-		Assert.Equal("INFO, HARVEST WITH DRONE", Popup(session, own.Corner(0)));
-
-		Gps(session, enemy.Corner(2));
-		Assert.Equal("INFO, START RAID", Popup(session, enemy.Corner(0)));
-		Press(session, enemy.Corner(0), "START RAID");
-		session.Until(() => Managers.Game.GameGrid[enemy.Id].raidData.isBeingRaided, what: "the raid");
-		Assert.Equal("INFO, FINISH RAID", Popup(session, enemy.Corner(0)));
-
 		eve.Raid(session, own.Id);
 		Assert.Equal("BLOCK RAID", Popup(session, own.Corner(0)));
-		Gps(session, own.Corner(2));
-		Assert.Equal("INFO, HARVEST, BLOCK RAID", Popup(session, own.Corner(0)));
 	}
 
 	#region Helpers

@@ -1,4 +1,6 @@
+using System.Diagnostics;
 using System.Globalization;
+using System.Text;
 using System.Text.Json.Nodes;
 using DrasaNia;
 using UnityEngine;
@@ -8,7 +10,7 @@ using Managers = DrasaNia.Managers;
 /// <summary>
 /// Pub/sub jobs (J18's owner alert, J19, J20, J21): the player's start receives through its scenes,
 /// and the other players are stood in for by publishing on the pub/sub stand-in and calling the
-/// game API over HTTP, as their devices would.
+/// game API over HTTP, as their devices would, or by a start of their own.
 /// </summary>
 public class PubsubTests
 {
@@ -26,19 +28,33 @@ public class PubsubTests
     static readonly HttpClient Http = new HttpClient(new HttpClientHandler { UseProxy = false });
 
     [Fact]
-    public void OwnerOfTheFirstStoredClaimGetsAMessageBoxWhenARaidStartsOnIt()
+    public void OwnerOfTheFirstStoredClaimGetsAMessageBoxWhenAnotherStartRaidsIt()
     {
-        using var s = new Session();
+        using var s = TutorialTests.PlayToSignup(new Session());
         Accounts.SignUp(s.Server, "olga");
-        s.EnterGame("olga");
+        Accounts.SignUp(s.Server, "rolf", "evolved");
+        s.SignIn("olga", "secret");
+        s.UntilScreenShows("[joinTeamPanel]");
+        Reenter(s);
         var home = HomeArea();
         s.Run("tap " + InArea(home));
         s.Run("call PopupButton:Claim OnClick");
         s.Until(() => Managers.GameManager.ClaimedAreaIDs.Contains(home.id), what: "the claim to be stored");
+        using (var olga = Accounts.LogIn(s.Server, "olga"))
+        {
+            olga.PostAsync("api/poi/harvest/" + NearArea + "/" + NearArea + "_1", null).Wait();
+            olga.PostAsync("api/area/transferResources/to/" + home.id, null).Wait();
+        }
         Reenter(s);
 
-        var alert = new PubnubAreaOwnerData { message = "Your area is being raided by rolf!" }.ToJSONString();
-        PublishUntil(s, "owner_" + home.id, alert, () => s.Screen().Contains("messageBox/label: Your area is being raided by rolf!"), "the owner alert");
+        using var rolf = new OtherStart(s, "rolf", home.geoLocation);
+        rolf.Until(s, "map", "no map in scene Debug");
+        rolf.Until(s, "call DebugScreen OnGo", "> call DebugScreen OnGo");
+        rolf.Until(s, "map", "area " + home.id);
+        rolf.Until(s, "tap " + InArea(home), "tapped");
+        rolf.Until(s, "screen", "START RAID");
+        rolf.Until(s, "call PopupButton:Start_Raid OnClick", "> call PopupButton:Start_Raid OnClick");
+        s.UntilScreenShows("messageBox/label: Your area is being raided by rolf!", 30);
     }
 
     [Fact]
@@ -223,6 +239,67 @@ public class PubsubTests
         {
             client.PostAsync("api/poi/harvest/" + areaId + "/" + poiId, null).Wait();
             client.PostAsync("api/area/transferResources/to/" + areaId, null).Wait();
+        }
+    }
+
+    /// <summary>
+    /// Another player's device: the start (example/) in a process of its own, with the login a start
+    /// keeps after signing in, at the given place; it takes typed commands.
+    /// </summary>
+    sealed class OtherStart : IDisposable
+    {
+        readonly Process process;
+        readonly string prefs = Path.GetTempFileName();
+        readonly StringBuilder output = new StringBuilder();
+
+        public OtherStart(Session s, string name, GeoLocation at)
+        {
+            File.WriteAllLines(prefs, new[] { "drasania.email\t" + name + "@example.org", "drasania.password\tsecret" });
+            var args = string.Format(CultureInfo.InvariantCulture, "\"{0}\" --server {1} --prefs \"{2}\" --location {3},{4} --quiet",
+                typeof(Example.Player).Assembly.Location, s.Server.Url, prefs, at.Longitude, at.Lattitude);
+            process = Process.Start(new ProcessStartInfo("dotnet", args) { RedirectStandardInput = true, RedirectStandardOutput = true });
+            process.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+        }
+
+        /// <summary>
+        /// Types the command again each second, while the session's frames run in real time, until
+        /// the other start has printed the text.
+        /// </summary>
+        public void Until(Session s, string command, string text)
+        {
+            var end = DateTime.UtcNow.AddSeconds(60);
+            lock (output)
+            {
+                output.Clear();
+            }
+            while (true)
+            {
+                process.StandardInput.WriteLine(command);
+                for (var next = DateTime.UtcNow.AddSeconds(1); DateTime.UtcNow < next;)
+                {
+                    s.Frames(1);
+                    Thread.Sleep(50);
+                }
+                lock (output)
+                {
+                    if (output.ToString().Contains(text))
+                    {
+                        return;
+                    }
+                    if (DateTime.UtcNow > end)
+                    {
+                        throw new TimeoutException("Timed out waiting for '" + text + "' from the other start\n" + output);
+                    }
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            process.Kill();
+            process.WaitForExit();
+            File.Delete(prefs);
         }
     }
 

@@ -228,7 +228,7 @@ public class MapTests
 		Assert.Equal("INFO, HARVEST, BLOCK RAID", Popup(session, tiles.Home.Corner(0)));
 		Press(session, tiles.Home.Corner(0), "BLOCK RAID");
 		session.Until(() => !area.raidData.isBeingRaided, what: "the block");
-		Assert.StartsWith("YOU BLOCKED THE RAID!", Notice());
+		Assert.Equal("YOU BLOCKED THE RAID IN TIME AND NO RESOURCES WERE STOLEN.", Notice());
 		Assert.Equal("No raid in progress", (string)eve.Post("area/finishRaid/" + area.id)["error"]);
 	}
 

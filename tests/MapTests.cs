@@ -241,15 +241,35 @@ public class MapTests
 		var tiles = ann.Tiles();
 		ann.Claim(tiles.Home, tiles.Harvestable.Last());
 		// A raid costs power, so the bar has room to show it coming back.
+		var spent = DateTime.UtcNow;
 		eve.Post("area/startRaid/" + tiles.Home.Id);
 		session.EnterGame("eve");
 		var manager = Managers.GameManager;
-		var label = Managers.GUIManager.powerBar.valueLabel;
+		var bar = Managers.GUIManager.powerBar;
+		var label = bar.valueLabel;
 
 		var before = label.text;
 		session.Until(() => label.text != before, what: "a power step");
 		var power = int.Parse(label.text);
 		Assert.Equal(int.Parse(before) + manager.powerRegenerationPerInterval, power);
+
+		// The server steps too, an interval of real time after the raid's cost (the game stands still
+		// meanwhile); the answer to a harvest then keeps the step on the HUD.
+		var end = spent.AddSeconds(manager.powerIntervalDuration + 10);
+		while ((int)eve.Get("user/me?select=power")["user"]["power"] < power && DateTime.UtcNow < end)
+		{
+			Thread.Sleep(500);
+		}
+		var poi = tiles.Harvestable.First(p => p.AreaId != tiles.Home.Id);
+		Gps(session, tiles[poi.AreaId].Corner(2));
+		var data = manager.PlayerData;
+		Press(session, poi.At, "HARVEST");
+		session.Until(() => manager.PlayerData != data, what: "the server's answer");
+		session.Wait(bar.animationDuration);
+		Assert.Equal(power.ToString(), label.text);
+
+		session.Until(() => label.text != power.ToString(), what: "the next power step");
+		power = int.Parse(label.text);
 		session.Wait(manager.powerIntervalDuration - 1);
 		Assert.Equal(power.ToString(), label.text);
 		session.Wait(2);
@@ -368,6 +388,11 @@ public class MapTests
 				form[fields[i]] = fields[i + 1];
 			}
 			return JsonNode.Parse(client.PostAsync("api/" + call, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result);
+		}
+
+		public JsonNode Get(string call)
+		{
+			return JsonNode.Parse(client.GetStringAsync("api/" + call).Result);
 		}
 
 		public (int coin, int energy) Harvest(Poi poi)

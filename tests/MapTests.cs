@@ -257,7 +257,9 @@ public class MapTests
 	[Fact]
 	public void PowerRegeneratesOnTheHudEveryInterval()
 	{
+		// The game and the server both give power back every 5 s rather than every minute.
 		using var session = new Session();
+		session.Server.PowerInterval = TimeSpan.FromSeconds(5);
 		var ann = new Device(session, "ann");
 		var eve = new Device(session, "eve", "evolved");
 		var tiles = ann.Tiles();
@@ -267,6 +269,7 @@ public class MapTests
 		eve.Post("area/startRaid/" + tiles.Home.Id);
 		session.EnterGame("eve");
 		var manager = Managers.GameManager;
+		manager.powerIntervalDuration = 5;
 		var bar = Managers.GUIManager.powerBar;
 		var label = bar.valueLabel;
 

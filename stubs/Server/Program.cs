@@ -19,6 +19,9 @@ public class GameServer : IDisposable
 
     public string Url { get; }
 
+    /// <summary>How often power comes back: the game's own interval (GameManager.powerIntervalDuration).</summary>
+    public TimeSpan PowerInterval { set { api.PowerInterval = value; } }
+
     public void Start()
     {
         listener.Start();

@@ -225,7 +225,7 @@ namespace Example
 		private static readonly string[] AlwaysShown = { "messageNotification", "videoManager", "mapIconRoot", "mapGrid", "uiCamera" };
 
 		/// <summary>
-		/// The active panels and what their labels show.
+		/// The active panels and what their labels show (a fully transparent label shows nothing).
 		/// </summary>
 		public string Screen()
 		{
@@ -244,7 +244,7 @@ namespace Example
 			{
 				text.AppendLine("[video " + video.name + " " + video.GetCurrentState() + "]");
 			}
-			foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.text.Length > 0))
+			foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.text.Length > 0 && l.alpha > 0))
 			{
 				text.AppendLine(Path(label.transform) + ": " + label.text.Replace("\n", " | "));
 			}

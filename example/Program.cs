@@ -33,19 +33,27 @@ namespace Example
 			player.Start();
 			var clock = Stopwatch.StartNew();
 			var last = 0.0;
+			// Waits count the game's time, which falls behind the clock when frames run late.
+			var gameTime = 0.0;
 			var waitUntil = 0.0;
+			// At least one frame passes between two commands, as between a player's taps.
+			var framePassed = true;
 			while (!Engine.QuitRequested)
 			{
 				Thread.Sleep(5);
 				var now = clock.Elapsed.TotalSeconds;
 				if (now - last >= FrameTime)
 				{
-					player.Frame((float)Math.Min(now - last, 0.1));
+					var dt = (float)Math.Min(now - last, 0.1);
+					player.Frame(dt);
+					gameTime += dt;
 					last = now;
+					framePassed = true;
 				}
 				string line;
-				if (now >= waitUntil && commands.TryTake(out line))
+				if (framePassed && gameTime >= waitUntil && commands.TryTake(out line))
 				{
+					framePassed = false;
 					System.Console.WriteLine("> " + line);
 					var words = line.Trim().Split(' ');
 					if (words[0] == "quit")
@@ -54,7 +62,7 @@ namespace Example
 					}
 					if (words[0] == "wait")
 					{
-						waitUntil = now + double.Parse(words[1], CultureInfo.InvariantCulture);
+						waitUntil = gameTime + double.Parse(words[1], CultureInfo.InvariantCulture);
 						continue;
 					}
 					try

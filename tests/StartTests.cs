@@ -76,6 +76,7 @@ public class StartTests
 		Assert.True(collider.enabled);
 		session.Wait(1f);
 		Assert.False(collider.enabled);
+		Assert.DoesNotContain("AREA CLAIMED", session.Screen());
 
 		bool? answer = null;
 		gui.ShowMessage("Sure?", ok => answer = ok);

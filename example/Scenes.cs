@@ -106,7 +106,6 @@ namespace Example
 			{
 				Fill(panel.gameObject.AddComponent<FactionLookSetter>());
 			}
-			Fill(gui.hud.AddComponent<FactionLookSetter>());
 			Fill(Add<FactionColorSwitch>(gui.hud, "FactionColor"));
 			Fill(Add<FactionTextureSwitch>(gui.hud, "FactionTexture"));
 			gui.popupMenu.gameObject.AddComponent<P42_SetIngameMenuPhase>();
@@ -154,9 +153,14 @@ namespace Example
 			var poi = Prefab("POI_" + category).AddComponent<PointOfInterest>();
 			poi.category = category;
 			Fill(poi);
-			Fill(poi.gameObject.AddComponent<MapIconAnimator>());
-			poi.MapAnimator.objectsToAnimate.Add(poi.colorSwapper);
-			poi.MapAnimator.mainIconRenderer = poi.IconRenderer;
+			// Only the shared icon that stands in for a tapped POI animates (Game.ShowAnimatedPoi).
+			if (category == PointOfInterestCategory.SecretPoi)
+			{
+				var animator = poi.gameObject.AddComponent<MapIconAnimator>();
+				animator.animationTime = 0.5f;
+				animator.objectsToAnimate.Add(poi.colorSwapper);
+				animator.mainIconRenderer = poi.IconRenderer;
+			}
 			return poi;
 		}
 

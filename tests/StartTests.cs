@@ -1,3 +1,4 @@
+using System.Globalization;
 using DrasaNia;
 using Gamelogic;
 using UnityEngine;
@@ -137,7 +138,9 @@ public class StartTests
 	[Fact]
 	public void MainSceneParts()
 	{
-		using var session = new Session().StartMain();
+		using var session = new Session();
+		Accounts.SignUp(session.Server, "nia", "evolved");
+		session.EnterGame("nia");
 		var gui = Managers.GUIManager;
 		session.Until(() => Singleton<MeshBuildingGenerator>.Instance.transform.childCount > 0, what: "buildings requested on start");
 
@@ -164,23 +167,27 @@ public class StartTests
 		session.Wait(gui.popupMenu.animationTime + 0.1f);
 		Assert.False(gui.popupMenu.gameObject.activeSelf);
 
-		var clicked = false;
-		gui.messageBox.gameObject.SetActive(true);
-		Object.FindObjectOfType<TutorialButton>().OnClickAction = () => clicked = true;
-		session.Run("call TutorialButton OnClick");
-		Assert.True(clicked);
+		var poi = Object.FindObjectsOfType<PointOfInterest>().First();
+		var at = Managers.Game.Map[poi.transform.position];
+		var tap = string.Format(CultureInfo.InvariantCulture, "tap {0:R} {1:R}", at.Longitude, at.Lattitude);
+		session.Run(tap);
+		var shared = gui.CurrentSelectedMapIcon;
+		Assert.False(poi.gameObject.activeSelf);
+		Assert.Same(poi.gameObject, shared.GetComponent<PointOfInterest>().PoiToToggle);
+		Assert.Equal(poi.transform.position, shared.transform.position);
+		session.Wait(shared.animationTime + 0.1f);
+		Assert.Equal(1f, shared.objectsToAnimate[0].color.a);
+		Assert.True(gui.popupMenu.gameObject.activeSelf);
+		session.Run(tap);
+		session.Wait(gui.popupMenu.animationTime + 0.1f);
+		Assert.False(gui.popupMenu.gameObject.activeSelf);
+		Assert.Equal(0f, shared.objectsToAnimate[0].color.a);
+		Assert.False(shared.gameObject.activeSelf);
+		Assert.True(poi.gameObject.activeSelf);
 
-		session.Run("call StopVideo OnClick");
-		session.Run("call GameManager ChooseFaction Evolved");
-		gui.hud.SetActive(true);
-		Object.FindObjectOfType<FactionColorSwitch>().Init();
-		Assert.Equal(gui.evolvedFactionColor, Object.FindObjectOfType<FactionColorSwitch>().spriteToChange.color);
 		var texture = Object.FindObjectOfType<FactionTextureSwitch>();
 		Assert.Same(texture.evolvedSprite, texture.spriteToChange.sprite2D);
-		var look = gui.hud.GetComponent<FactionLookSetter>();
-		look.spritesToChangeColor.Add(look.spriteToChangeIcon);
-		look.UpdateFactionLook(Faction.Human);
-		Assert.Same(gui.humanFactionIcon, look.spriteToChangeIcon.sprite2D);
-		Assert.Equal(gui.humanFactionColor, look.spriteToChangeIcon.color);
+		session.Run("call GUIManager ShowCreateTeamPanel");
+		Assert.Same(gui.evolvedFactionIcon, gui.createTeamPanel.GetComponent<FactionLookSetter>().spriteToChangeIcon.sprite2D);
 	}
 }

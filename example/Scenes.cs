@@ -138,7 +138,10 @@ namespace Example
 			gameManager.debugSettings.pretendToBeInAnyArea = false;
 			Fill(gameManager);
 
-			Fill(Add<MeshBuildingGenerator>(managersObject, "Buildings"));
+			// Tile heights are in metres; the map's unit is 100 m (GeoToUnityMap).
+			var buildings = Add<MeshBuildingGenerator>(managersObject, "Buildings");
+			buildings.heightScale = 0.01f;
+			Fill(buildings);
 			Add<TestPolyData>(managersObject, "TestPolyData");
 			var screenshot = Add<ScreenShotTaker>(managersObject, "ScreenShotTaker");
 			screenshot.baseName = "screenshot";

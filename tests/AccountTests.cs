@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using DrasaNia;
 using Gamelogic;
 using UnityEngine;
@@ -145,15 +146,23 @@ public class AccountTests
 		using var session = new Session();
 		Accounts.SignUp(session.Server, "jack");
 		session.EnterGame("jack");
-		var generator = Singleton<MeshBuildingGenerator>.Instance;
-		session.Until(() => Managers.GameManager.FeatureData != null && generator.transform.childCount == Managers.GameManager.FeatureData.Count);
-		Assert.InRange(generator.transform.childCount, 3, 8);
-		var mesh = generator.transform.GetChild(0).GetComponent<MeshFilter>().mesh;
-		Assert.Equal(8, mesh.vertexCount);
-		Assert.True(mesh.vertices.Take(4).All(v => v.y > 0) && mesh.vertices.Skip(4).All(v => v.y == 0));
 		var camera = Managers.GameManager.GetCameraGeoLocation();
-		var corner = Managers.Game.Map[mesh.vertices[4]];
-		Assert.True(Mathf.Abs(corner.Longitude - camera.Longitude) < 0.02f && Mathf.Abs(corner.Lattitude - camera.Lattitude) < 0.02f);
+		var lat = camera.Lattitude * Math.PI / 180;
+		var tile = string.Format("osm/buildings/15/{0}/{1}.json", (int)((camera.Longitude + 180) / 360 * 32768), (int)((1 - Math.Log(Math.Tan(lat) + 1 / Math.Cos(lat)) / Math.PI) / 2 * 32768));
+		using var client = new HttpClient();
+		var footprints = JsonNode.Parse(client.GetStringAsync(session.Server.Url + tile).Result)["features"].AsArray();
+		var generator = Singleton<MeshBuildingGenerator>.Instance;
+		Func<int, Mesh> mesh = i => generator.transform.GetChild(i).GetComponent<MeshFilter>().mesh;
+		Func<int, Vector3> corner = i => { var c = footprints[i]["geometry"]["coordinates"][0][0]; return Managers.Game.Map[new GeoLocation((float)c[0], (float)c[1])]; };
+		session.Until(() => generator.transform.childCount == footprints.Count && Enumerable.Range(0, footprints.Count).All(i => (mesh(i).vertices[4] - corner(i)).magnitude < 0.001f), what: "the camera's tile as buildings");
+
+		// A roof stands at its footprint's height in metres, in map units of 100 m, over the base height.
+		for (int i = 0; i < footprints.Count; i++)
+		{
+			var roof = generator.baseHeight + (float)footprints[i]["properties"]["height"] / 100;
+			Assert.All(mesh(i).vertices.Take(4), v => Assert.Equal(roof, v.y, 4));
+			Assert.All(mesh(i).vertices.Skip(4), v => Assert.Equal(0f, v.y));
+		}
 	}
 
 	[Fact]

@@ -846,8 +846,9 @@ namespace DrasaNia
 										: GameBehaviour.TutorialManager.TutorialGeoLocation;
 			Rect rect = GameBehaviour.Game.settings.GetBlock(geoLocation);
 			GameBehaviour.GameManager.tmpLastBoundingBox = rect.ToString() + " " + GameBehaviour.GameManager.GetCameraGeoLocation() + " " + GameBehaviour.GameManager.GameMode;
-			Post(MakeHandler(GridParser, box => OnGetGridSuccess(box, resetFromScratch), OnGetGridFailure), true, "area/fetchGrid", "bbox", string.Format("[{0},{1},{2},{3}]", rect.xMin, rect.yMin, rect.xMax, rect.yMax));
-			GetPolygonData();
+			// The buildings are asked for once the grid has reset the map's reference, through which
+			// their footprints are placed.
+			Post(MakeHandler(GridParser, box => { OnGetGridSuccess(box, resetFromScratch); GetPolygonData(); }, OnGetGridFailure), true, "area/fetchGrid", "bbox", string.Format("[{0},{1},{2},{3}]", rect.xMin, rect.yMin, rect.xMax, rect.yMax));
 		}
 
 		public BankDetails BankDetailsParser(JSONNode json)

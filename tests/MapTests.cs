@@ -182,11 +182,16 @@ public class MapTests
 		var target = bare[0];
 		var stock = ann.Claim(target, tiles.Harvestable.OrderBy(p => Math.Max(p.Coin, p.Energy)).First());
 		ann.Claim(bare[1]);
-		Accounts.SignUp(session.Server, "eve", "evolved");
+		var eve = new Device(session, "eve", "evolved");
+		var earned = eve.Harvest(tiles.Harvestable.First(p => p.AreaId != target.Id));
 		session.EnterGame("eve");
 		var gui = Managers.GUIManager;
-		var ticks = 0;
-		Action<LogType, string> onLog = (type, message) => ticks += message.Contains("api/area/tickRaid/") ? 1 : 0;
+		int ticks = 0, details = 0;
+		Action<LogType, string> onLog = (type, message) =>
+		{
+			ticks += message.Contains("api/area/tickRaid/") ? 1 : 0;
+			details += message.Contains("----------{\"success\":true,\"users\"") ? 1 : 0;
+		};
 		Debug.Logged += onLog;
 		try
 		{
@@ -221,9 +226,16 @@ public class MapTests
 			Assert.False(gui.raidBarGameObject.activeSelf);
 			session.Until(() => Notice().StartsWith("RAID FINISHED!"), what: "the raid ended by leaving");
 
+			// A block the owner's game announces stops the bar, and the raider keeps their experience.
 			Gps(session, target.Corner(2));
 			Press(session, target.Corner(0), "START RAID");
 			session.Until(() => gui.raidBarGameObject.activeSelf, what: "the third raid");
+			ann.Block(target.Id, eve.Id);
+			session.Until(() => !gui.raidBarGameObject.activeSelf && details > 0, what: "the announced block and the raider's data");
+			Assert.Equal(earned.coin + earned.energy, Managers.GameManager.PlayerData.experience);
+
+			Press(session, target.Corner(0), "START RAID");
+			session.Until(() => gui.raidBarGameObject.activeSelf, what: "the fourth raid");
 			ann.Post("area/blockRaid/" + target.Id);
 			session.Run("resume");
 			session.UntilScreenShows("from your last raid");
@@ -386,11 +398,11 @@ public class MapTests
 	private sealed class Device
 	{
 		private readonly HttpClient client;
-		private readonly string id;
+		public readonly string Id;
 
 		public Device(Session session, string name, string faction = "human")
 		{
-			id = Accounts.SignUp(session.Server, name, faction);
+			Id = Accounts.SignUp(session.Server, name, faction);
 			client = Accounts.LogIn(session.Server, name);
 		}
 
@@ -434,9 +446,22 @@ public class MapTests
 		{
 			session.Until(() => !Managers.GUIManager.loadingScreen.activeSelf, what: "the channels");
 			Post("area/startRaid/" + areaId);
-			var start = new PubnubRaidData { raiderID = id, areaID = areaId, raidEventType = RaidEventType.Start, coin = 2, energy = 2 };
-			client.PostAsync("pubsub/publish/raid_" + PubnubManager.GetTerritoryIdFromAreaId(areaId), new StringContent(start.ToJSONString())).Wait();
+			Announce(new PubnubRaidData { raiderID = Id, areaID = areaId, raidEventType = RaidEventType.Start, coin = 2, energy = 2 });
 			session.Until(() => Managers.Game.GameGrid[areaId].raidData.isBeingRaided, what: "the raid announced");
+		}
+
+		/// <summary>
+		/// Blocks the raid on the owner's area and announces it on the raid channel, as the owner's game does.
+		/// </summary>
+		public void Block(string areaId, string raiderId)
+		{
+			Post("area/blockRaid/" + areaId);
+			Announce(new PubnubRaidData { raiderID = raiderId, areaID = areaId, raidEventType = RaidEventType.Block });
+		}
+
+		private void Announce(PubnubRaidData data)
+		{
+			client.PostAsync("pubsub/publish/raid_" + PubnubManager.GetTerritoryIdFromAreaId(data.areaID), new StringContent(data.ToJSONString())).Wait();
 		}
 
 		/// <summary>

@@ -252,14 +252,6 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>
-		/// Live, non-prefab objects, in creation order.
-		/// </summary>
-		public static IEnumerable<GameObject> Objects
-		{
-			get { return objects.Where(o => !o.destroyed && !o.IsPrefabPart).ToList(); }
-		}
-
 		private static List<MonoBehaviour> Behaviours()
 		{
 			return objects.Where(o => !o.destroyed).SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
@@ -408,9 +400,9 @@ namespace UnityEngine
 			return coroutine;
 		}
 
-		internal static void StopCoroutines(MonoBehaviour owner, object routine)
+		internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine)
 		{
-			foreach (var coroutine in coroutines.Where(c => c.owner == owner && (routine == null || c.routine == routine || c == routine)))
+			foreach (var coroutine in coroutines.Where(c => c.owner == owner && (routine == null || c.routine == routine)))
 			{
 				coroutine.done = true;
 			}
@@ -438,11 +430,6 @@ namespace UnityEngine
 		internal static void Invoke(MonoBehaviour owner, string method, float delay)
 		{
 			invocations.Add(new Invocation { owner = owner, method = method, due = Time.time + delay });
-		}
-
-		internal static void CancelInvoke(MonoBehaviour owner)
-		{
-			invocations.RemoveAll(i => i.owner == owner);
 		}
 
 		private class Invocation
@@ -564,7 +551,6 @@ namespace UnityEngine
 			clone.activeSelf = source.activeSelf;
 			clone.layer = source.layer;
 			clone.isStatic = source.isStatic;
-			clone.tag = source.tag;
 			map[source] = clone;
 			map[source.transform] = clone.transform;
 			clone.transform.localPosition = source.transform.localPosition;

@@ -42,7 +42,6 @@ namespace Facebook.Unity
 		private static string accountName;
 		private static string accountEmail;
 
-		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get; private set; }
 
 		/// <summary>
@@ -64,7 +63,6 @@ namespace Facebook.Unity
 
 		public static void Init(Action onInitComplete)
 		{
-			IsInitialized = true;
 			MainThread.Enqueue(onInitComplete);
 		}
 

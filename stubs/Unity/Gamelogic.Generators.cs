@@ -12,22 +12,12 @@ namespace Gamelogic
 	public class GamelogicVersion : Attribute
 	{
 		public GamelogicVersion(int major, int minor)
-			: this(major, minor, 0)
 		{
 		}
 
 		public GamelogicVersion(int major, int minor, int build)
 		{
-			Major = major;
-			Minor = minor;
-			Build = build;
 		}
-
-		public int Major { get; private set; }
-
-		public int Minor { get; private set; }
-
-		public int Build { get; private set; }
 	}
 
 	/// <summary>

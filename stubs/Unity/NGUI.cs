@@ -18,7 +18,6 @@ public class UIRect : MonoBehaviour
 	public AnchorPoint leftAnchor = new AnchorPoint();
 	public AnchorPoint rightAnchor = new AnchorPoint();
 	public AnchorPoint topAnchor = new AnchorPoint();
-	public AnchorPoint bottomAnchor = new AnchorPoint();
 
 	public void ResetAnchors()
 	{
@@ -130,11 +129,8 @@ public class UICamera : MonoBehaviour
 /// </summary>
 public class UITweener : MonoBehaviour
 {
-	public bool forward { get; private set; }
-
 	public void Play(bool playForward = true)
 	{
-		forward = playForward;
 		Apply(playForward ? 1 : 0);
 	}
 
@@ -157,11 +153,6 @@ public class TweenAlpha : UITweener
 {
 	public float from = 0;
 	public float to = 1;
-
-	public float value
-	{
-		get { var widget = GetComponent<UIWidget>(); return widget != null ? widget.alpha : to; }
-	}
 
 	protected override void Apply(float factor)
 	{

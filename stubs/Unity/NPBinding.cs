@@ -6,11 +6,8 @@ public static class NPBinding
 {
 	public class NotificationServiceBinding
 	{
-		public bool Registered { get; private set; }
-
 		public void RegisterForRemoteNotifications()
 		{
-			Registered = true;
 			Debug.Log("Registered for remote notifications.");
 		}
 	}

@@ -20,11 +20,6 @@ namespace UnityEngine
 			set { objectName = value; }
 		}
 
-		public int GetInstanceID()
-		{
-			return id;
-		}
-
 		/// <summary>
 		/// The engine's null: a destroyed object compares equal to null.
 		/// </summary>
@@ -69,32 +64,9 @@ namespace UnityEngine
 			Engine.ScheduleDestroy(o);
 		}
 
-		public static void Destroy(Object o, float delay)
-		{
-			Engine.ScheduleDestroy(o);
-		}
-
-		public static void DestroyImmediate(Object o)
-		{
-			var go = o as GameObject;
-			if (go != null)
-			{
-				Engine.DestroyNow(go);
-			}
-			else if (o != null)
-			{
-				o.destroyed = true;
-			}
-		}
-
 		public static T Instantiate<T>(T original) where T : Object
 		{
 			return (T)Engine.Clone(original);
-		}
-
-		public static Object Instantiate(Object original)
-		{
-			return Engine.Clone(original);
 		}
 
 		public static void DontDestroyOnLoad(Object target)
@@ -138,11 +110,6 @@ namespace UnityEngine
 
 		public int layer;
 		public bool isStatic;
-		public string tag = "Untagged";
-
-		public GameObject() : this("New Game Object")
-		{
-		}
 
 		public GameObject(string name, params Type[] componentTypes)
 		{
@@ -264,11 +231,6 @@ namespace UnityEngine
 			return components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
 		}
 
-		public Component GetComponent(Type type)
-		{
-			return components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
-		}
-
 		public T[] GetComponents<T>()
 		{
 			return components.Where(c => !c.destroyed).OfType<T>().ToArray();
@@ -328,25 +290,9 @@ namespace UnityEngine
 			set { gameObject.name = value; }
 		}
 
-		public string tag
-		{
-			get { return gameObject.tag; }
-			set { gameObject.tag = value; }
-		}
-
 		public T GetComponent<T>()
 		{
 			return gameObject.GetComponent<T>();
-		}
-
-		public Component GetComponent(Type type)
-		{
-			return gameObject.GetComponent(type);
-		}
-
-		public T[] GetComponents<T>()
-		{
-			return gameObject.GetComponents<T>();
 		}
 
 		public T GetComponentInChildren<T>()
@@ -381,11 +327,6 @@ namespace UnityEngine
 				}
 			}
 		}
-
-		public bool isActiveAndEnabled
-		{
-			get { return enabled && gameObject.activeInHierarchy; }
-		}
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -403,29 +344,9 @@ namespace UnityEngine
 			Engine.StopCoroutines(this, routine);
 		}
 
-		public void StopCoroutine(Coroutine routine)
-		{
-			Engine.StopCoroutines(this, routine);
-		}
-
-		public void StopAllCoroutines()
-		{
-			Engine.StopCoroutines(this, null);
-		}
-
 		public void Invoke(string methodName, float time)
 		{
 			Engine.Invoke(this, methodName, time);
-		}
-
-		public void CancelInvoke()
-		{
-			Engine.CancelInvoke(this);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 	}
 
@@ -515,30 +436,9 @@ namespace UnityEngine
 			set { rotation = Quaternion.Euler(value); }
 		}
 
-		public Vector3 localEulerAngles
-		{
-			get { return localRotation.eulerAngles; }
-			set { localRotation = Quaternion.Euler(value); }
-		}
-
 		public Vector3 forward
 		{
 			get { return rotation * Vector3.forward; }
-		}
-
-		public Vector3 up
-		{
-			get { return rotation * Vector3.up; }
-		}
-
-		public Vector3 right
-		{
-			get { return rotation * Vector3.right; }
-		}
-
-		public void Translate(Vector3 translation)
-		{
-			position += translation;
 		}
 
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)

@@ -41,6 +41,7 @@ namespace DrasaNia
 		private const string RaidActivity = "raid";
 		private const string ClaimActivity = "claim";
 		private const int KeptBlocks = 20;
+		private static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
 		private Pubnub client;
 		private bool initialised;
@@ -86,7 +87,7 @@ namespace DrasaNia
 		/// </summary>
 		public static DateTime FromUnixTime(long timeToken)
 		{
-			return DateTime.UnixEpoch.AddTicks(timeToken);
+			return UnixEpoch.AddTicks(timeToken);
 		}
 
 		#endregion Static
@@ -128,6 +129,8 @@ namespace DrasaNia
 				GUIManager.LoadingManager.StopChatLoading();
 				return;
 			}
+			// Left first: after a logout the channels are still there, and only a new join loads the histories.
+			Client.Unsubscribe(chatChannels);
 			Client.Subscribe(chatChannels, OnChatMessage, LoadChatHistory);
 		}
 
@@ -144,7 +147,8 @@ namespace DrasaNia
 		{
 			Client.History(channel, chatHistoryCount, messages =>
 			{
-				var chatMessages = messages.Where(m => m.timeToken <= joinedAt).Select(m => ToChatMessage(m.message, m.timeToken)).Where(m => m != null).ToList();
+				// Key: the message text, Value: its time token.
+				var chatMessages = messages.Where(m => m.Value <= joinedAt).Select(m => ToChatMessage(m.Key, m.Value)).Where(m => m != null).ToList();
 				foreach (var grid in ChatGrids(channel))
 				{
 					GUIManager.chatPanel.chatAreaController.UpdateChatHistory(grid, chatMessages);

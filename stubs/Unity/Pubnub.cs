@@ -1,7 +1,7 @@
 // Stand-in for the PubNub client plug-in (the hosted pub/sub service's SDK, not rebuilt): only what
 // PubnubManager calls, subscribe, unsubscribe, publish and history, over HTTP to the pub/sub part of
 // stubs/Server (routes under /pubsub/). One background long-poll loop per client; every callback runs
-// on the engine's main thread; a server that can't be reached is logged and retried, never thrown.
+// on the engine's main thread; a request that fails is logged, never thrown (the loop tries again).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,7 +21,6 @@ namespace Messaging
 	public class Pubnub : IDisposable
 	{
 		private static readonly TimeSpan RetryDelay = TimeSpan.FromSeconds(1);
-		private const int PublishAttempts = 3;
 
 		private readonly string baseUrl;
 		private readonly HttpClient http;
@@ -30,7 +29,6 @@ namespace Messaging
 		private readonly CancellationTokenSource stop = new CancellationTokenSource();
 		private CancellationTokenSource poll;
 		private Task loop;
-		private bool failing;
 
 		/// <summary>
 		/// One subscribed channel: its handlers and the token it joined at (messages up to that token
@@ -57,7 +55,7 @@ namespace Messaging
 		#region Public methods
 
 		/// <summary>
-		/// Adds the channels to the subscription (a channel already there gets the new handlers).
+		/// Adds the channels to the subscription (a channel already there only gets the new handlers).
 		/// onMessage(channel, message, timeToken) gets each message published on a channel after it
 		/// joined; onConnect(channel, timeToken) tells when a channel has joined and at which token.
 		/// </summary>
@@ -77,12 +75,6 @@ namespace Messaging
 					{
 						subscription.onMessage = onMessage;
 						subscription.onConnect = onConnect;
-						if (subscription.joined && onConnect != null)
-						{
-							var name = channel;
-							var since = subscription.since;
-							Deliver(() => onConnect(name, since));
-						}
 					}
 					else
 					{
@@ -117,83 +109,46 @@ namespace Messaging
 		}
 
 		/// <summary>
-		/// Publishes the text on the channel; onDone gets its time token. Tried a few times if the
-		/// server can't be reached, then dropped with a warning.
+		/// Publishes the text on the channel; a failure is logged and the message dropped.
 		/// </summary>
-		public void Publish(string channel, string message, Action<long> onDone = null)
+		public void Publish(string channel, string message)
 		{
 			var url = baseUrl + "publish/" + Uri.EscapeDataString(channel);
 			Task.Run(async () =>
 			{
-				string error = null;
-				for (var attempt = 1; attempt <= PublishAttempts && !stop.IsCancellationRequested; attempt++)
+				try
 				{
-					try
+					using (var content = new StringContent(message ?? "", Encoding.UTF8, "text/plain"))
+					using (var response = await http.PostAsync(url, content, stop.Token).ConfigureAwait(false))
 					{
-						using (var content = new StringContent(message ?? "", Encoding.UTF8, "text/plain"))
-						using (var response = await http.PostAsync(url, content, stop.Token).ConfigureAwait(false))
-						{
-							response.EnsureSuccessStatusCode();
-							var token = ReadToken(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
-							if (onDone != null)
-							{
-								Deliver(() => onDone(token));
-							}
-							return;
-						}
-					}
-					catch (Exception e)
-					{
-						if (stop.IsCancellationRequested)
-						{
-							return;
-						}
-						error = e.Message;
-					}
-					if (attempt < PublishAttempts)
-					{
-						await Pause().ConfigureAwait(false);
+						response.EnsureSuccessStatusCode();
 					}
 				}
-				if (error != null && !stop.IsCancellationRequested)
+				catch (Exception e)
 				{
-					Warn("Pubnub: publish on " + channel + " dropped: " + error);
+					Warn("Pubnub: publish on " + channel + " dropped: " + e.Message);
 				}
 			});
 		}
 
 		/// <summary>
-		/// The last count messages of the channel, oldest first; tried until the server answers (one
-		/// warning).
+		/// The last count messages of the channel, oldest first, as (message text, time token); a
+		/// failure is logged and onDone not called.
 		/// </summary>
-		public void History(string channel, int count, Action<List<(string message, long timeToken)>> onDone)
+		public void History(string channel, int count, Action<List<KeyValuePair<string, long>>> onDone)
 		{
 			var url = baseUrl + "history/" + Uri.EscapeDataString(channel) + "/" + count;
 			Task.Run(async () =>
 			{
-				var warned = false;
-				while (!stop.IsCancellationRequested)
+				try
 				{
-					try
-					{
-						var text = await http.GetStringAsync(url, stop.Token).ConfigureAwait(false);
-						var messages = ReadMessages(text).Select(m => (m.Item2, m.Item3)).ToList();
-						Deliver(() => onDone(messages));
-						return;
-					}
-					catch (Exception e)
-					{
-						if (stop.IsCancellationRequested)
-						{
-							return;
-						}
-						if (!warned)
-						{
-							warned = true;
-							Warn("Pubnub: history of " + channel + " failed, retrying: " + e.Message);
-						}
-					}
-					await Pause().ConfigureAwait(false);
+					var text = await http.GetStringAsync(url, stop.Token).ConfigureAwait(false);
+					var messages = ReadMessages(text).Select(m => new KeyValuePair<string, long>(m.Item2, m.Item3)).ToList();
+					Deliver(() => onDone(messages));
+				}
+				catch (Exception e)
+				{
+					Warn("Pubnub: history of " + channel + " failed: " + e.Message);
 				}
 			});
 		}
@@ -267,7 +222,6 @@ namespace Messaging
 					{
 						// Token 0 asks for the server's current token: the new channels start there.
 						var now = ReadToken(await http.GetStringAsync(path + "0", current.Token).ConfigureAwait(false));
-						Recovered();
 						lock (sync)
 						{
 							if (token == 0)
@@ -293,7 +247,6 @@ namespace Messaging
 					}
 
 					var text = await http.GetStringAsync(path + token, current.Token).ConfigureAwait(false);
-					Recovered();
 					var next = ReadToken(text);
 					foreach (var entry in ReadMessages(text))
 					{
@@ -332,7 +285,7 @@ namespace Messaging
 					}
 					if (!current.IsCancellationRequested)
 					{
-						Failed("Pubnub: subscribe failed, retrying: " + e.Message);
+						Warn("Pubnub: subscribe failed, retrying: " + e.Message);
 						await Pause().ConfigureAwait(false);
 					}
 				}
@@ -379,30 +332,12 @@ namespace Messaging
 			});
 		}
 
+		/// <summary>
+		/// Logs in a frame, unless the client has been disposed by then (its requests are cancelled).
+		/// </summary>
 		private void Warn(string text)
 		{
-			MainThread.Enqueue(() => Debug.LogWarning(text));
-		}
-
-		/// <summary>
-		/// The subscribe loop warns once when the server stops answering, not at every retry.
-		/// </summary>
-		private void Failed(string text)
-		{
-			if (!failing)
-			{
-				failing = true;
-				Warn(text);
-			}
-		}
-
-		private void Recovered()
-		{
-			if (failing)
-			{
-				failing = false;
-				MainThread.Enqueue(() => Debug.Log("Pubnub: subscribe connected again"));
-			}
+			Deliver(() => Debug.LogWarning(text));
 		}
 
 		private static long ReadToken(string json)

@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace BestHTTP
@@ -77,11 +75,6 @@ namespace BestHTTP
 
 		public HTTPRequest(Uri uri, HTTPMethods method, OnRequestFinishedDelegate callback)
 		{
-			if (uri == null)
-			{
-				throw new ArgumentNullException("uri");
-			}
-
 			Uri = uri;
 			currentUri = uri;
 			this.method = method;
@@ -109,12 +102,8 @@ namespace BestHTTP
 			get { return exception; }
 		}
 
-		/// <summary>
-		/// Sets a header, replacing an earlier value of the same name.
-		/// </summary>
 		public void SetHeader(string name, string value)
 		{
-			headers.RemoveAll(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase));
 			headers.Add(new KeyValuePair<string, string>(name, value));
 		}
 
@@ -145,11 +134,7 @@ namespace BestHTTP
 
 			foreach (KeyValuePair<string, string> header in headers)
 			{
-				if (!message.Headers.TryAddWithoutValidation(header.Key, header.Value) && message.Content != null)
-				{
-					message.Content.Headers.Remove(header.Key);
-					message.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
-				}
+				message.Headers.TryAddWithoutValidation(header.Key, header.Value);
 			}
 
 			return message;
@@ -168,8 +153,7 @@ namespace BestHTTP
 						currentUri = answer.RequestMessage.RequestUri;
 					}
 
-					byte[] data = await answer.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-					response = new HTTPResponse((int)answer.StatusCode, data, CharsetOf(answer.Content.Headers.ContentType));
+					response = new HTTPResponse(answer.IsSuccessStatusCode, await answer.Content.ReadAsStringAsync().ConfigureAwait(false));
 				}
 			}
 			catch (Exception e)
@@ -188,22 +172,6 @@ namespace BestHTTP
 				UnityEngine.MainThread.Enqueue(() => callback(this, finalResponse), generation);
 			}
 		}
-
-		private static Encoding CharsetOf(MediaTypeHeaderValue contentType)
-		{
-			if (contentType != null && !string.IsNullOrEmpty(contentType.CharSet))
-			{
-				try
-				{
-					return Encoding.GetEncoding(contentType.CharSet.Trim('"'));
-				}
-				catch (ArgumentException)
-				{
-				}
-			}
-
-			return Encoding.UTF8;
-		}
 	}
 
 	/// <summary>
@@ -211,46 +179,17 @@ namespace BestHTTP
 	/// </summary>
 	public class HTTPResponse
 	{
-		private readonly byte[] data;
-		private readonly Encoding encoding;
-		private string text;
-
-		internal HTTPResponse(int statusCode, byte[] data, Encoding encoding)
+		internal HTTPResponse(bool isSuccess, string text)
 		{
-			StatusCode = statusCode;
-			this.data = data ?? new byte[0];
-			this.encoding = encoding;
+			IsSuccess = isSuccess;
+			DataAsText = text;
 		}
-
-		public int StatusCode { get; private set; }
 
 		/// <summary>
 		/// True for a 2xx status.
 		/// </summary>
-		public bool IsSuccess
-		{
-			get { return StatusCode >= 200 && StatusCode < 300; }
-		}
+		public bool IsSuccess { get; private set; }
 
-		/// <summary>
-		/// The body decoded with the charset the server named (UTF-8 if none).
-		/// </summary>
-		public string DataAsText
-		{
-			get
-			{
-				if (text == null)
-				{
-					text = encoding.GetString(data);
-
-					if (text.Length > 0 && text[0] == '\uFEFF')
-					{
-						text = text.Substring(1);
-					}
-				}
-
-				return text;
-			}
-		}
+		public string DataAsText { get; private set; }
 	}
 }

@@ -27,19 +27,20 @@ namespace SimpleJSON
 	/// A node of a JSON document. Reading a key or an index that is not there gives a missing node:
 	/// it equals null, converts to a null string, reads as 0, false and an empty array, and reading
 	/// from it gives a missing node again, so chained reads never throw. A JSON null reads the same way.
+	/// Setting a key or an index only does something on an object or an array.
 	/// </summary>
 	public abstract class JSONNode
 	{
 		public virtual JSONNode this[string key]
 		{
 			get { return JSONMissing.Instance; }
-			set { throw new InvalidOperationException("Cannot set key \"" + key + "\" on this " + KindName + "."); }
+			set { }
 		}
 
 		public virtual JSONNode this[int index]
 		{
 			get { return JSONMissing.Instance; }
-			set { throw new InvalidOperationException("Cannot set index " + index + " on this " + KindName + "."); }
+			set { }
 		}
 
 		/// <summary>
@@ -199,8 +200,6 @@ namespace SimpleJSON
 			get { return false; }
 		}
 
-		internal abstract string KindName { get; }
-
 		public static implicit operator JSONNode(string value)
 		{
 			return new JSONData(value);
@@ -309,11 +308,6 @@ namespace SimpleJSON
 			}
 			set
 			{
-				if (key == null)
-				{
-					throw new ArgumentNullException("key");
-				}
-
 				if (!values.ContainsKey(key))
 				{
 					keys.Add(key);
@@ -377,11 +371,6 @@ namespace SimpleJSON
 			}
 
 			builder.Append('}');
-		}
-
-		internal override string KindName
-		{
-			get { return "object"; }
 		}
 	}
 
@@ -460,11 +449,6 @@ namespace SimpleJSON
 
 			builder.Append(']');
 		}
-
-		internal override string KindName
-		{
-			get { return "array"; }
-		}
 	}
 
 	/// <summary>
@@ -523,11 +507,6 @@ namespace SimpleJSON
 					break;
 			}
 		}
-
-		internal override string KindName
-		{
-			get { return kind == DataKind.String ? "string" : "value"; }
-		}
 	}
 
 	/// <summary>
@@ -554,11 +533,6 @@ namespace SimpleJSON
 		internal override void Write(StringBuilder builder)
 		{
 			builder.Append("null");
-		}
-
-		internal override string KindName
-		{
-			get { return "missing node"; }
 		}
 	}
 

@@ -39,55 +39,30 @@ namespace Gamelogic
 	public interface IRandom
 	{
 		/// <summary>
-		/// A float in [0, 1).
+		/// A float in [0, 1].
 		/// </summary>
 		float Value();
 	}
 
 	/// <summary>
-	/// An IRandom over System.Random. GlobalRandom is the one the generators use when given none;
-	/// set it to a seeded instance for repeatable runs.
+	/// An IRandom over System.Random. GlobalRandom is the one the generators use when given none.
 	/// </summary>
 	public class GLRandom : IRandom
 	{
-		private static IRandom globalRandom = new GLRandom();
+		private static readonly IRandom globalRandom = new GLRandom();
 
-		private readonly Random random;
-
-		public GLRandom()
-		{
-			random = new Random();
-		}
-
-		public GLRandom(int seed)
-		{
-			random = new Random(seed);
-		}
+		private readonly Random random = new Random();
 
 		public static IRandom GlobalRandom
 		{
 			get { return globalRandom; }
-			set
-			{
-				ObjectExtensions.ThrowIfNull(value, "value");
-				globalRandom = value;
-			}
 		}
 
 		public float Value()
 		{
 			lock (random)
 			{
-				// A double just below 1 can round up to 1f; redraw so the result stays below 1.
-				while (true)
-				{
-					float value = (float)random.NextDouble();
-
-					if (value < 1f)
-					{
-						return value;
-					}
-				}
+				return (float)random.NextDouble();
 			}
 		}
 	}
@@ -107,7 +82,7 @@ namespace Gamelogic
 	}
 
 	/// <summary>
-	/// Gives floats spread evenly over [0, 1).
+	/// Gives floats spread evenly over [0, 1].
 	/// </summary>
 	public class UniformFloatGenerator : IGenerator<float>
 	{
@@ -115,7 +90,6 @@ namespace Gamelogic
 
 		public UniformFloatGenerator(IRandom random)
 		{
-			ObjectExtensions.ThrowIfNull(random, "random");
 			this.random = random;
 		}
 
@@ -142,9 +116,6 @@ namespace Gamelogic
 
 		public FrequencyIntGenerator(IEnumerable<float> frequencies, IRandom random)
 		{
-			ObjectExtensions.ThrowIfNull(frequencies, "frequencies");
-			ObjectExtensions.ThrowIfNull(random, "random");
-
 			float[] values = frequencies.ToArray();
 			runningTotals = new float[values.Length];
 			lastPositive = -1;
@@ -152,11 +123,6 @@ namespace Gamelogic
 
 			for (int i = 0; i < values.Length; i++)
 			{
-				if (values[i] < 0 || float.IsNaN(values[i]) || float.IsInfinity(values[i]))
-				{
-					throw new ArgumentException("Frequencies must be finite and non-negative.", "frequencies");
-				}
-
 				if (values[i] > 0)
 				{
 					lastPositive = i;
@@ -164,11 +130,6 @@ namespace Gamelogic
 
 				sum += values[i];
 				runningTotals[i] = sum;
-			}
-
-			if (lastPositive < 0)
-			{
-				throw new ArgumentException("At least one frequency must be positive.", "frequencies");
 			}
 
 			this.random = random;
@@ -206,9 +167,6 @@ namespace Gamelogic
 
 		public ListSelectorGenerator(IEnumerable<T> elements, IGenerator<int> indexGenerator)
 		{
-			ObjectExtensions.ThrowIfNull(elements, "elements");
-			ObjectExtensions.ThrowIfNull(indexGenerator, "indexGenerator");
-
 			this.elements = elements.ToList();
 			this.indexGenerator = indexGenerator;
 		}
@@ -235,21 +193,8 @@ namespace Gamelogic
 
 		public ResponseCurveFloat(IEnumerable<float> inputSamples, IEnumerable<float> outputSamples)
 		{
-			ObjectExtensions.ThrowIfNull(inputSamples, "inputSamples");
-			ObjectExtensions.ThrowIfNull(outputSamples, "outputSamples");
-
 			float[] inputArray = inputSamples.ToArray();
 			float[] outputArray = outputSamples.ToArray();
-
-			if (inputArray.Length == 0)
-			{
-				throw new ArgumentException("At least one sample is needed.", "inputSamples");
-			}
-
-			if (inputArray.Length != outputArray.Length)
-			{
-				throw new ArgumentException("There must be as many output samples as input samples.", "outputSamples");
-			}
 
 			// A stable sort by input keeps samples with equal inputs in the order given.
 			int[] order = Enumerable.Range(0, inputArray.Length).OrderBy(i => inputArray[i]).ToArray();

@@ -60,6 +60,7 @@ namespace Gamelogic
 		public static string GetString(string scope, string key, string defaultValue = "") { return PlayerPrefs.GetString(Key(scope, key), defaultValue); }
 		public static void SetString(string scope, string key, string value) { PlayerPrefs.SetString(Key(scope, key), value); }
 		public static bool GetBool(string scope, string key, bool defaultValue = false) { return PlayerPrefs.GetInt(Key(scope, key), defaultValue ? 1 : 0) != 0; }
+		public static void SetBool(string scope, string key, bool value) { PlayerPrefs.SetInt(Key(scope, key), value ? 1 : 0); }
 		public static void DeleteAll() { PlayerPrefs.DeleteAll(); }
 
 		public static string[] GetStringArray(string scope, string key)

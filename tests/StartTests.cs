@@ -167,9 +167,13 @@ public class StartTests
 		session.Wait(gui.popupMenu.animationTime + 0.1f);
 		Assert.False(gui.popupMenu.gameObject.activeSelf);
 
+		Func<PointOfInterest, string> tapOn = p =>
+		{
+			var at = Managers.Game.Map[p.transform.position];
+			return string.Format(CultureInfo.InvariantCulture, "tap {0:R} {1:R}", at.Longitude, at.Lattitude);
+		};
 		var poi = Object.FindObjectsOfType<PointOfInterest>().First();
-		var at = Managers.Game.Map[poi.transform.position];
-		var tap = string.Format(CultureInfo.InvariantCulture, "tap {0:R} {1:R}", at.Longitude, at.Lattitude);
+		var tap = tapOn(poi);
 		session.Run(tap);
 		var shared = gui.CurrentSelectedMapIcon;
 		Assert.False(poi.gameObject.activeSelf);
@@ -184,6 +188,25 @@ public class StartTests
 		Assert.Equal(0f, shared.objectsToAnimate[0].color.a);
 		Assert.False(shared.gameObject.activeSelf);
 		Assert.True(poi.gameObject.activeSelf);
+
+		// Another POI tapped while the first is selected: the first comes back, a second tap hides.
+		var other = tapOn(Object.FindObjectsOfType<PointOfInterest>().First(p => (p.transform.position - poi.transform.position).magnitude > 1));
+		session.Run(tap);
+		session.Run(other);
+		session.Wait(shared.animationTime + 0.1f);
+		Assert.True(poi.gameObject.activeSelf);
+		session.Run(other);
+		session.Wait(gui.popupMenu.animationTime + 0.1f);
+		Assert.False(gui.popupMenu.gameObject.activeSelf);
+		// A tap on the shared icon while it fades out.
+		var exceptions = 0;
+		Action<LogType, string> onLog = (type, message) => exceptions += type == LogType.Exception ? 1 : 0;
+		Debug.Logged += onLog;
+		session.Run(other);
+		session.Run(other);
+		session.Run(other);
+		Debug.Logged -= onLog;
+		Assert.Equal(0, exceptions);
 
 		var texture = Object.FindObjectOfType<FactionTextureSwitch>();
 		Assert.Same(texture.evolvedSprite, texture.spriteToChange.sprite2D);

@@ -905,11 +905,11 @@ namespace DrasaNia
 
         /// <summary>
         /// Only one map icon is selected at a time. The previous one animates out before the new
-        /// one animates in.
+        /// one animates in, unless it is the same icon.
         /// </summary>
         public void AnimatePOIIn(MapIconAnimator poi)
         {
-            AnimatePOIOut();
+            if (currentSelectedMapIcon != poi) AnimatePOIOut();
             currentSelectedMapIcon = poi;
             poi.AnimateIn();
         }

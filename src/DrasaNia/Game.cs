@@ -260,7 +260,9 @@ namespace DrasaNia
             AnimatedPointsOfInterest.gameObject.SetActive(true);
             AnimatedPointsOfInterest.category = category;
             AnimatedPointsOfInterest.transform.position = poiPosition;
+            if (AnimatedPointsOfInterest.PoiToToggle) AnimatedPointsOfInterest.PoiToToggle.SetActive(true);
             AnimatedPointsOfInterest.PoiToToggle = poiToToggle;
+            AnimatedPointsOfInterest.Init(poi);
             AnimatedPointsOfInterest.SetGraphics(category);
             poiToToggle.SetActive(false);
 

@@ -89,6 +89,18 @@ public class PubsubTests
 
         s.Run("call DragButton OnClick");
         s.Until(() => Near(fold.transform.position, fold.from.position), what: "the chat to slide shut");
+
+        // A sign-in after a logout: each history message once, and the chat loading ends.
+        s.Run("call WWWManager Logout");
+        s.UntilScreenShows("[factionSelection]");
+        s.SignIn("nina", "secret");
+        s.Until(() => Managers.Game.GameStarted && !s.Screen().Contains("[factionSelection]") && !Managers.GUIManager.loadingScreen.activeSelf, what: "the game after the sign-in");
+        s.Wait(1);
+        Assert.Equal("olaf: anyone near?", Rows(chat.regionalGridArea));
+        s.Run("call GUIManager ShowNationalChat");
+        Assert.Equal("olaf: earlier news", Rows(chat.nationalGridArea));
+        s.Run("call GUIManager ShowLocalChat");
+        Assert.Equal("nina: hello", Rows(chat.localGridArea));
     }
 
     [Fact]

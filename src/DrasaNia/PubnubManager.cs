@@ -46,6 +46,7 @@ namespace DrasaNia
 		private Pubnub client;
 		private bool initialised;
 		private int chatHistoriesPending;
+		private readonly List<string> joinedChatChannels = new List<string>();
 		private List<string> territoryChannels = new List<string>();
 		private string areaOwnerChannel;
 		private string subscribedAreaOwnerChannel;
@@ -115,22 +116,21 @@ namespace DrasaNia
 		}
 
 		/// <summary>
-		/// Game mode only: subscribes the chat channels and, once each has joined, loads its recent
-		/// messages (those up to the joining token; later ones come live) into its grid. Chat loading
-		/// stops when all three histories are in.
+		/// Game mode only: subscribes the chat channels not joined yet and, once each has joined, loads
+		/// its recent messages (those up to the joining token; later ones come live) into its grid. Chat
+		/// loading stops when their histories are in, at once when there are none.
 		/// </summary>
 		public void Init()
 		{
 			initialised = true;
-			var chatChannels = new[] { NationalChannel, RegionalChannel, LocalChannel }.Where(c => !string.IsNullOrEmpty(c)).Distinct().ToArray();
+			var chatChannels = new[] { NationalChannel, RegionalChannel, LocalChannel }.Where(c => !string.IsNullOrEmpty(c) && !joinedChatChannels.Contains(c)).Distinct().ToArray();
+			joinedChatChannels.AddRange(chatChannels);
 			chatHistoriesPending = chatChannels.Length;
 			if (chatHistoriesPending == 0)
 			{
 				GUIManager.LoadingManager.StopChatLoading();
 				return;
 			}
-			// Left first: after a logout the channels are still there, and only a new join loads the histories.
-			Client.Unsubscribe(chatChannels);
 			Client.Subscribe(chatChannels, OnChatMessage, LoadChatHistory);
 		}
 

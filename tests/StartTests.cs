@@ -198,7 +198,7 @@ public class StartTests
 		session.Run(other);
 		session.Wait(gui.popupMenu.animationTime + 0.1f);
 		Assert.False(gui.popupMenu.gameObject.activeSelf);
-		// A tap on the shared icon while it fades out.
+		// Reopened, hidden, then the shared icon tapped while it fades out.
 		var exceptions = 0;
 		Action<LogType, string> onLog = (type, message) => exceptions += type == LogType.Exception ? 1 : 0;
 		Debug.Logged += onLog;

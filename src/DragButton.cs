@@ -17,6 +17,7 @@ public class DragButton : GameBehaviour
     public ChatAreaController chatController;
     
     private State state;
+    private IEnumerator slideRoutine;
 
     public enum State
     {
@@ -78,8 +79,12 @@ public class DragButton : GameBehaviour
             animationCoroutine = AnimateRight();
         }
 
-        // No running coroutine is stopped here, so quick repeated toggles can run both slides at
-        // the same time.
+        // A slide still running is stopped, so quick repeated toggles never run both slides at once.
+        if (slideRoutine != null)
+        {
+            StopCoroutine(slideRoutine);
+        }
+        slideRoutine = animationCoroutine;
         StartCoroutine(animationCoroutine);
     }
 

@@ -19,17 +19,19 @@ public class MapIconAnimator : GameBehaviour
     public void AnimateOut()
     {
         // Unity cannot start a coroutine on an inactive object, so the call does nothing when this
-        // object is inactive.
-        if (gameObject.activeSelf)
+        // object or a parent is inactive. A fade still running is stopped first.
+        if (gameObject.activeInHierarchy)
         {
+            StopAllCoroutines();
             StartCoroutine(AnimateOut__());
         }
     }
 
     public void AnimateIn()
     {
-        if (gameObject.activeSelf)
+        if (gameObject.activeInHierarchy)
         {
+            StopAllCoroutines();
             StartCoroutine(AnimateIn__());
         }
     }

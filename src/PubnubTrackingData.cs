@@ -1,3 +1,4 @@
+using System.Globalization;
 using DrasaNia;
 using SimpleJSON;
 using UnityEngine;
@@ -17,16 +18,16 @@ public class PubnubTrackingData
 	#region Methods
 
 	/// <summary>
-	/// Numbers are formatted with the current culture, so a locale with decimal commas writes "1,5"
-	/// instead of "1.5".
+	/// Numbers are formatted with the invariant culture, so a locale with decimal commas still
+	/// writes "1.5".
 	/// </summary>
 	public string ToJSONString()
 	{
 		JSONNode jsonData = new JSONClass();
 		jsonData["id"] = id;
-		jsonData["lon"] = lon.ToString();
-		jsonData["lat"] = lat.ToString();
-		jsonData["rotation"] = rotation.ToString();
+		jsonData["lon"] = lon.ToString(CultureInfo.InvariantCulture);
+		jsonData["lat"] = lat.ToString(CultureInfo.InvariantCulture);
+		jsonData["rotation"] = rotation.ToString(CultureInfo.InvariantCulture);
         // Flag written as "1" or "0", not a JSON boolean.
         jsonData["drone"] = isDrone ? "1" : "0";
         // The faction key appears only when a faction is set; receivers must allow for it being

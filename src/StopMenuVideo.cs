@@ -14,8 +14,9 @@ public class StopMenuVideo : GameBehaviour {
 	
 	public void Update () {
 		if (videoCtrl.GetCurrentState () == MediaPlayerCtrl.MEDIAPLAYER_STATE.STOPPED) {
-			// Fires on every frame while the video is stopped, not once.
+			// Fires once: the behaviour stops updating while the coroutine loads the main scene.
 			StartCoroutine(Singleton<MainMenuManager>.Instance.LoadMainScene ());
+			enabled = false;
 		}
 	}
 	

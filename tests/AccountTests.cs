@@ -97,6 +97,13 @@ public class AccountTests
 		session.Run("call CreateTeamPanel SubmitData");
 		session.UntilScreenShows("[inviteFriendsPanel]");
 		Assert.Equal(("Harbour", "avatar_3"), (Managers.GameManager.Team.name, Managers.GameManager.Team.avatarName));
+
+		// A refusal of the server is shown, and the invite panel does not open.
+		BestHTTP.HTTPManager.ClearCookies();
+		session.Run("call GUIManager ShowCreateTeamPanel");
+		session.Run("call CreateTeamPanel SubmitData");
+		session.UntilScreenShows("Not logged in");
+		Assert.DoesNotContain("[inviteFriendsPanel]", session.Screen());
 	}
 
 	private static void CreateTeam(Session session, string user, string name, string avatar)
@@ -217,6 +224,9 @@ public class AccountTests
 		Assert.Contains("Password must be at least 4 characters", session.Screen());
 		session.Run("type SignupPanel.password1Input abcd!");
 		Assert.Equal("abcd", Managers.GUIManager.signup.password1Input.value);
+		session.Run("call SignupPanel SubmitData");
+		Assert.Contains("Passwords do not match.", session.Screen());
+		session.Run("type SignupPanel.password2Input abcd");
 
 		session.Run("call SignupPanel SubmitData");
 		Assert.Contains("By signing up you accept our terms", session.Screen());

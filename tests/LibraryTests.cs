@@ -85,6 +85,13 @@ public class LibraryTests
             var shared = a.Intersect(b).OrderBy(i => i).ToArray();
             Assert.True(shared.Length == 2 && shared[0] < 4 && shared[1] >= 4 && shared[1] - 4 != shared[0], "split along a diagonal");
         }
+
+        // A corner repeated 0.005 off is the same corner: the roof still covers the square once.
+        var near = corners.Take(2).Append(new Vector3(2, 0, 0.005f)).Concat(corners.Skip(2)).ToList();
+        var nearMesh = new FeatureData { polyData = near.Select((p, i) => new PolygonData { vertexPos = p, vertexID = i }).ToList(), height = 3f }.GenerateBuildingMesh();
+        var (nv, nt) = (nearMesh.vertices, nearMesh.triangles);
+        Assert.Equal(8, nv.Length);
+        Assert.Equal(4f, Enumerable.Range(0, 2).Sum(k => Math.Abs(Area2(nv[nt[3 * k]].To2DXZ(), nv[nt[3 * k + 1]].To2DXZ(), nv[nt[3 * k + 2]].To2DXZ()))) / 2, 4);
     }
 
     [Fact]

@@ -28,6 +28,9 @@ public class MapTests
 		ann.Post("poi/transferToBank/" + bank.AreaId + "/" + bank.Id);
 		var carried = ann.Harvest(both[1]);
 		session.EnterGame("ann");
+		var gui = Managers.GUIManager;
+		// The bars open on what the player carries, as every later update shows it.
+		Assert.Equal(carried.coin.ToString(), gui.coinsBar.valueLabel.text);
 
 		var game = Managers.Game;
 		var areas = game.GameGrid.Areas.ToList();
@@ -55,7 +58,6 @@ public class MapTests
 		Assert.Contains(deposits, session.Screen());
 
 		session.Wait(1);
-		var gui = Managers.GUIManager;
 		Assert.Equal(new[] { carried.coin, carried.energy, 100 }.Select(v => v.ToString()), new[] { gui.coinsBar, gui.energyBar, gui.powerBar }.Select(b => b.valueLabel.text));
 		var experience = banked.coin + banked.energy + carried.coin + carried.energy;
 		Assert.Equal(new[] { "ann", experience.ToString(), "1" }, new[] { gui.experienceBar.nameLabel.text, gui.experienceBar.experienceLabel.text, gui.experienceBar.levelLabel.text });

@@ -101,6 +101,12 @@ public class PubsubTests
         Assert.Equal("olaf: earlier news", Rows(chat.nationalGridArea));
         s.Run("call GUIManager ShowLocalChat");
         Assert.Equal("nina: hello", Rows(chat.localGridArea));
+
+        // Opened and shut again while the first slide runs: the second slide alone ends, shut.
+        s.Run("call DragButton OnClick");
+        s.Run("call DragButton OnClick");
+        s.Wait(1);
+        Assert.True(Near(fold.transform.position, fold.from.position), "shut after a quick double toggle");
     }
 
     [Fact]
@@ -111,12 +117,23 @@ public class PubsubTests
         Accounts.SignUp(s.Server, "tom");
         Claim(s, "tom", NearArea);
         var paul = Accounts.SignUp(s.Server, "paul");
-        s.EnterGame("paul");
-        var tracking = "tracking_" + PubnubManager.GetTerritoryIdFromAreaId(HomeArea().id);
-        s.Until(() => Messages(s, tracking).Any(m => (string)m["id"] == paul && (string)m["drone"] == "0" && At(m, 4.89, 52.37)), what: "the own position");
-        s.Run("tap " + NearPoi);
-        s.Run("call PopupButton:Harvest_with_Drone OnClick");
-        s.Until(() => Messages(s, tracking).Any(m => (string)m["id"] == paul && (string)m["drone"] == "1" && (string)m["faction"] == "Human"), what: "the own drone");
+        string tracking;
+        // On a device whose locale writes decimal commas, the requests and the positions keep dots.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        try
+        {
+            s.EnterGame("paul");
+            tracking = "tracking_" + PubnubManager.GetTerritoryIdFromAreaId(HomeArea().id);
+            s.Until(() => Messages(s, tracking).Any(m => (string)m["id"] == paul && (string)m["drone"] == "0" && At(m, 4.89, 52.37)), what: "the own position");
+            s.Run("tap " + NearPoi);
+            s.Run("call PopupButton:Harvest_with_Drone OnClick");
+            s.Until(() => Messages(s, tracking).Any(m => (string)m["id"] == paul && (string)m["drone"] == "1" && (string)m["faction"] == "Human"), what: "the own drone");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
 
         PublishUntil(s, tracking, Tracking(pia, 4.8905f, 52.3703f), () => OtherPlayer(pia) != null, "pia to appear");
         Assert.Equal("pia", OtherPlayer(pia).PlayerData.nickName);
@@ -206,7 +223,7 @@ public class PubsubTests
     static bool At(JsonNode m, double lon, double lat) =>
         Math.Abs(Number(m["lon"]) - lon) < 1e-4 && Math.Abs(Number(m["lat"]) - lat) < 1e-4;
 
-    static double Number(JsonNode node) => double.Parse(((string)node).Replace(',', '.'), CultureInfo.InvariantCulture);
+    static double Number(JsonNode node) => double.Parse((string)node, CultureInfo.InvariantCulture);
 
     static void Publish(Session s, string channel, string text) =>
         Http.PostAsync(s.Server.Url + "pubsub/publish/" + Uri.EscapeDataString(channel), new StringContent(text)).Result.EnsureSuccessStatusCode();

@@ -70,9 +70,9 @@ namespace DrasaNia
 				bool foundDuplicate = false;
 				for (int j=0; j<newPolyData.Count; ++j)
 				{
-					// Only exact matches count as duplicates; near points are handled later with a
-					// tolerance.
-					if (optimizedData.vertexPos == newPolyData[j].vertexPos)
+					// Points closer than 0.01 in XZ count as duplicates, as in the triangulation below,
+					// so the roof's indices match the vertex rings.
+					if ((optimizedData.vertexPos.To2DXZ() - newPolyData[j].vertexPos.To2DXZ()).magnitude < 0.01f)
 					{
 						foundDuplicate = true;
 					}

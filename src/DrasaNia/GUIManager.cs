@@ -405,15 +405,15 @@ namespace DrasaNia
         {
             ShowPanel(hud, false);
             LoadingManager.StopBetweenMenus();
-            coinsBar.Init(GameManager.PlayerData.totalCoins, Game.settings.maxPlayerCoinsInUI);
-            energyBar.Init(GameManager.PlayerData.totalEnergy , Game.settings.maxPlayerEnergyInUI);
+            coinsBar.Init(GameManager.PlayerData.carriedCoins, Game.settings.maxPlayerCoinsInUI);
+            energyBar.Init(GameManager.PlayerData.carriedEnergy , Game.settings.maxPlayerEnergyInUI);
             powerBar.Init(GameManager.PlayerData.power , Game.settings.maxPlayerPowerInUI);
             experienceBar.Init(GameManager.PlayerData.nickName , GameManager.PlayerData.experience ,  Game.settings.experiencePerLevel , GameManager. PlayerData.level);
         }
 
         /// <summary>
-        /// The bars show carried coins and energy here, while ShowHud initialises them from the
-        /// totals. The log line prints the totals.
+        /// The bars show carried coins and energy, as ShowHud initialises them. The log line prints
+        /// the totals.
         /// </summary>
         public void UpdateHud()
         {

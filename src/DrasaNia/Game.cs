@@ -51,6 +51,7 @@ namespace DrasaNia
         private Dictionary<string, PlayerBase> playerBases;
         private Dictionary<string, GameObject> raidIndicators;
         private List<RaidData> raidsInProgress;
+        private System.Collections.IEnumerator poiReset;
         /// <summary>
         /// The drone helpers pass the server call as a callback, so it runs only when the drone's
         /// work is triggered, and the drone is sent to the target's geo location.
@@ -516,7 +517,14 @@ namespace DrasaNia
             gridOverlay.CreateGrid(gameGrid, Map);
             ResetPlayerBases();
             LinkPOIs(boundingBoxData);
-            StartCoroutine(ResetPOIs(boundingBoxData));
+            // A spawning still running from an earlier reset is stopped; its icons are destroyed
+            // by the new one.
+            if (poiReset != null)
+            {
+                StopCoroutine(poiReset);
+            }
+            poiReset = ResetPOIs(boundingBoxData);
+            StartCoroutine(poiReset);
 
             BankDetails = boundingBoxData.bankDetails;
         }

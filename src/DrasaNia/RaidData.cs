@@ -17,7 +17,7 @@ namespace DrasaNia
 
         /// <summary>
         /// Takes the "result" node of the whole document; the overload below unwraps a further
-        /// "result" if there is one.
+        /// "result" only when it is not the id node of an end message.
         /// </summary>
         public static RaidData FromJson(string json)
         {
@@ -26,7 +26,7 @@ namespace DrasaNia
 
         public static RaidData FromJson(JSONNode jsonData)
         {
-            if (jsonData.HasKey("result"))
+            if (jsonData.HasKey("result") && !jsonData.HasKey("attackEnd"))
             {
                 jsonData = jsonData["result"];
             }

@@ -73,9 +73,12 @@ namespace DrasaNia
 			if (!emailValidator.Validate (emailInput.value)) {
 				return;
 			}
-			// password2Input is not compared with password1Input here.
 			var passwordValidator = new StringLengthValidator ("Password", 4, 100);
 			if (!passwordValidator.Validate (password1Input.value)) {
+				return;
+			}
+			if (password1Input.value != password2Input.value) {
+				GUIManager.ShowError ("Passwords do not match.", DoNothing);
 				return;
 			}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using BestHTTP;
 using Gamelogic;
@@ -814,7 +815,7 @@ namespace DrasaNia
 
 		public void GetChannels()
 		{
-			Get(MakeHandler(GetChannelParser, OnGetChannelsSuccess, ShowError), true, "user/chatChannels?lat=" + GameBehaviour.GameManager.GetPlayerGeoLocation().Lattitude + "&lon=" + GameBehaviour.GameManager.GetPlayerGeoLocation().Longitude);
+			Get(MakeHandler(GetChannelParser, OnGetChannelsSuccess, ShowError), true, "user/chatChannels?lat=" + GameBehaviour.GameManager.GetPlayerGeoLocation().Lattitude.ToString(CultureInfo.InvariantCulture) + "&lon=" + GameBehaviour.GameManager.GetPlayerGeoLocation().Longitude.ToString(CultureInfo.InvariantCulture));
 		}
 
 		private void OnGetChannelsSuccess(List<string> channels)
@@ -848,7 +849,7 @@ namespace DrasaNia
 			GameBehaviour.GameManager.tmpLastBoundingBox = rect.ToString() + " " + GameBehaviour.GameManager.GetCameraGeoLocation() + " " + GameBehaviour.GameManager.GameMode;
 			// The buildings are asked for once the grid has reset the map's reference, through which
 			// their footprints are placed.
-			Post(MakeHandler(GridParser, box => { OnGetGridSuccess(box, resetFromScratch); GetPolygonData(); }, OnGetGridFailure), true, "area/fetchGrid", "bbox", string.Format("[{0},{1},{2},{3}]", rect.xMin, rect.yMin, rect.xMax, rect.yMax));
+			Post(MakeHandler(GridParser, box => { OnGetGridSuccess(box, resetFromScratch); GetPolygonData(); }, OnGetGridFailure), true, "area/fetchGrid", "bbox", string.Format(CultureInfo.InvariantCulture, "[{0},{1},{2},{3}]", rect.xMin, rect.yMin, rect.xMax, rect.yMax));
 		}
 
 		public BankDetails BankDetailsParser(JSONNode json)
@@ -1006,7 +1007,7 @@ namespace DrasaNia
 
 			for (var i = 0; i < nameValuePairs.Length; i += 2)
 			{
-				url += "/" + nameValuePairs[i + 1];
+				url += "/" + Convert.ToString(nameValuePairs[i + 1], CultureInfo.InvariantCulture);
 			}
 
 			OnRequestFinishedDelegate callback = (request, response) =>
@@ -1108,7 +1109,7 @@ namespace DrasaNia
 
 			for (int i = 0; i < nameValuePairs.Length; i += 2)
 			{
-				httpRequest.AddField(nameValuePairs[i].ToString(), nameValuePairs[i + 1].ToString());
+				httpRequest.AddField(nameValuePairs[i].ToString(), Convert.ToString(nameValuePairs[i + 1], CultureInfo.InvariantCulture));
 				bool isSecret = "password".Equals(nameValuePairs[i]);
 				Console.Log(ConsoleMessageType.WWW, "\t" + nameValuePairs[i] + ": " + (isSecret ? "********" : nameValuePairs[i + 1]));
 			}

@@ -344,6 +344,11 @@ namespace UnityEngine
 			Engine.StopCoroutines(this, routine);
 		}
 
+		public void StopAllCoroutines()
+		{
+			Engine.StopCoroutines(this, null);
+		}
+
 		public void Invoke(string methodName, float time)
 		{
 			Engine.Invoke(this, methodName, time);

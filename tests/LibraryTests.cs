@@ -55,14 +55,19 @@ public class LibraryTests
 
     static float Area2(Vector2 a, Vector2 b, Vector2 c) => (b.x - a.x) * (c.y - a.y) - (b.y - a.y) * (c.x - a.x);
 
+    // As WWWManager parses a footprint (closing vertex repeated) and MeshBuildingGenerator sets heights.
+    static FeatureData Footprint(IEnumerable<Vector3> corners) =>
+        new FeatureData { polyData = corners.Select((v, i) => new PolygonData { vertexPos = v, vertexID = i }).ToList(), height = 3f, baseHeight = 0.1f };
+
+    // The area in XZ that the mesh's first two triangles (the roof of a four-cornered footprint) cover.
+    static float RoofArea(Vector3[] v, int[] t) =>
+        Enumerable.Range(0, 2).Sum(k => Math.Abs(Area2(v[t[3 * k]].To2DXZ(), v[t[3 * k + 1]].To2DXZ(), v[t[3 * k + 2]].To2DXZ()))) / 2;
+
     [Fact]
     public void GenerateBuildingMesh_RaisesRoofOverFootprintAndClosesWalls()
     {
         var corners = new[] { new Vector3(0, 0, 0), new Vector3(2, 0, 0), new Vector3(2, 0, 2), new Vector3(0, 0, 2), new Vector3(0, 0, 0) };
-        // As WWWManager parses a footprint (closing vertex repeated) and MeshBuildingGenerator sets heights.
-        var feature = new FeatureData { polyData = corners.Select((v, i) => new PolygonData { vertexPos = v, vertexID = i }).ToList(), height = 3f, baseHeight = 0.1f };
-
-        var mesh = feature.GenerateBuildingMesh();
+        var mesh = Footprint(corners).GenerateBuildingMesh();
 
         var v = mesh.vertices;
         Assert.Equal(8, v.Length);
@@ -76,7 +81,7 @@ public class LibraryTests
         Assert.Equal(2 * 3 + 4 * 6, t.Length);
         // The roof (first two triangles) lies on the top ring and covers the 2x2 square once.
         Assert.All(t.Take(6), i => Assert.InRange(i, 0, 3));
-        Assert.Equal(4f, Enumerable.Range(0, 2).Sum(k => Math.Abs(Area2(v[t[3 * k]].To2DXZ(), v[t[3 * k + 1]].To2DXZ(), v[t[3 * k + 2]].To2DXZ()))) / 2, 4);
+        Assert.Equal(4f, RoofArea(v, t), 4);
         // Each wall is the quad between edge (e, e+1) on both rings, split along a diagonal.
         for (int e = 0; e < 4; e++)
         {
@@ -88,10 +93,9 @@ public class LibraryTests
 
         // A corner repeated 0.005 off is the same corner: the roof still covers the square once.
         var near = corners.Take(2).Append(new Vector3(2, 0, 0.005f)).Concat(corners.Skip(2)).ToList();
-        var nearMesh = new FeatureData { polyData = near.Select((p, i) => new PolygonData { vertexPos = p, vertexID = i }).ToList(), height = 3f }.GenerateBuildingMesh();
-        var (nv, nt) = (nearMesh.vertices, nearMesh.triangles);
-        Assert.Equal(8, nv.Length);
-        Assert.Equal(4f, Enumerable.Range(0, 2).Sum(k => Math.Abs(Area2(nv[nt[3 * k]].To2DXZ(), nv[nt[3 * k + 1]].To2DXZ(), nv[nt[3 * k + 2]].To2DXZ()))) / 2, 4);
+        var nearMesh = Footprint(near).GenerateBuildingMesh();
+        Assert.Equal(8, nearMesh.vertices.Length);
+        Assert.Equal(4f, RoofArea(nearMesh.vertices, nearMesh.triangles), 4);
     }
 
     [Fact]

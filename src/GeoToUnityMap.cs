@@ -12,13 +12,13 @@ public class GeoToUnityMap : DrasaNia.GameBehaviour
     public IEnumerator Reset(Action toDoWhenDone)
     {
         var mapNav = this.GetComponent<MapNav>();
-        var retryAttemps = 0;
+        var retryAttempts = 0;
         //first we wait for a lock from the navigation component of the map
         while (!mapNav.gpsFix)
         {
             yield return new WaitForSeconds(0.2f);
-            retryAttemps++;
-            if (retryAttemps > 20)
+            retryAttempts++;
+            if (retryAttempts > 20)
             {
                 throw new System.Exception("Could not connect with the GPS. Make sure your location services are enabled, and try again.");
             }

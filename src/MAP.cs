@@ -93,9 +93,9 @@ public class TileCover
 
 	public TileCover(){}
 
-	public List<Tile> getTiles(List<double> bbox,int  minZoon,int maxZoom){
+	public List<Tile> getTiles(List<double> bbox,int  minZoom,int maxZoom){
 		var poly=new Polygon(bbox);
-		return getTiles(poly.GetCoordinates(),minZoon,maxZoom);
+		return getTiles(poly.GetCoordinates(),minZoom,maxZoom);
 	}
 
 	public List<Tile> getTiles(List<List<double>> coords, int minZoom,int maxZoom) {

@@ -22,8 +22,8 @@ namespace DrasaNia
             {
                 return;
             }
-            var teamDescriptionVaidator = new NonEmptyValidator("Team description");
-            if (!teamDescriptionVaidator.Validate(description.value))
+            var teamDescriptionValidator = new NonEmptyValidator("Team description");
+            if (!teamDescriptionValidator.Validate(description.value))
             {
                 return;
             }

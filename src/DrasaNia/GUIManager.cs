@@ -458,7 +458,7 @@ namespace DrasaNia
         {
             if (GameBehaviour.GameManager.GameMode == GameMode.Tutorial)
             {
-                if (GameBehaviour.TutorialManager.CanDimissMessage())
+                if (GameBehaviour.TutorialManager.CanDismissMessage())
                 {
                     messageBox.gameObject.SetActive(false);
                     GameBehaviour.TutorialManager.NotifyMessageDismissed();
@@ -921,7 +921,7 @@ namespace DrasaNia
         {
             if(GameBehaviour.GameManager.GameMode == GameMode.Tutorial)
             {
-                if (GameBehaviour.TutorialManager.CanDimissDialog())
+                if (GameBehaviour.TutorialManager.CanDismissDialog())
                 {
                     HidePopup();
                     GameBehaviour.TutorialManager.NotifyDialogDismissed();

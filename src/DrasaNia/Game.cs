@@ -114,10 +114,10 @@ namespace DrasaNia
         /// Overwrites the area's totals with absolute values, unlike IncAreaResources and
         /// DecAreaResources, which apply deltas.
         /// </summary>
-        public void UpdateAreaResources(string areaId, Resources resourcesTranferred)
+        public void UpdateAreaResources(string areaId, Resources resourcesTransferred)
         {
-            gameGrid[areaId].coins = resourcesTranferred.coins;
-            gameGrid[areaId].energy = resourcesTranferred.energy;
+            gameGrid[areaId].coins = resourcesTransferred.coins;
+            gameGrid[areaId].energy = resourcesTransferred.energy;
         }
 
         public void UpdatePower(int power)
@@ -239,7 +239,7 @@ namespace DrasaNia
                 var area = gameGrid[id];
                 if (IsPlayerInArea(area))
                 {
-                    TutorialManager.NotifiyOnAreaClick();
+                    TutorialManager.NotifyOnAreaClick();
                     GUIManager.ShowAreaPopup(area);
                 }
             }
@@ -365,30 +365,30 @@ namespace DrasaNia
             return faction == GameManager.PlayerData.Faction && faction != null;
         }
 
-        public void IncAreaResources(string areaId, Resources resourcesTranferred)
+        public void IncAreaResources(string areaId, Resources resourcesTransferred)
         {
-            gameGrid[areaId].coins += resourcesTranferred.coins;
-            gameGrid[areaId].energy += resourcesTranferred.energy;
+            gameGrid[areaId].coins += resourcesTransferred.coins;
+            gameGrid[areaId].energy += resourcesTransferred.energy;
         }
 
-        public void DecAreaResources(string areaId, Resources resourcesTranferred)
+        public void DecAreaResources(string areaId, Resources resourcesTransferred)
         {
-            gameGrid[areaId].coins -= resourcesTranferred.coins;
-            gameGrid[areaId].energy -= resourcesTranferred.energy;
+            gameGrid[areaId].coins -= resourcesTransferred.coins;
+            gameGrid[areaId].energy -= resourcesTransferred.energy;
         }
 
-        public void IncPOIResorucesOfAnArea(string areaId, string poiID, Resources resourcesTranferred)
+        public void IncPOIResourcesOfAnArea(string areaId, string poiID, Resources resourcesTransferred)
         {
             var poi = GetPOI(areaId, poiID);
-            poi.coins += resourcesTranferred.coins;
-            poi.energy += resourcesTranferred.energy;
+            poi.coins += resourcesTransferred.coins;
+            poi.energy += resourcesTransferred.energy;
         }
 
-        public void DecPOIResorucesOfAnArea(string areaId, string poiId, Resources resourcesTranferred)
+        public void DecPOIResourcesOfAnArea(string areaId, string poiId, Resources resourcesTransferred)
         {
             var poi = GetPOI(areaId, poiId);
-            poi.coins -= resourcesTranferred.coins;
-            poi.energy -= resourcesTranferred.energy;
+            poi.coins -= resourcesTransferred.coins;
+            poi.energy -= resourcesTransferred.energy;
         }
 
         private PointOfInterestData GetPOI(string areaId, string poiID)
@@ -487,7 +487,7 @@ namespace DrasaNia
                     if (GameManager.ClaimedAreaIDs.Count > 0)
                     {
                         PubnubManager.SetAreaOwnerChannel(GameManager.ClaimedAreaIDs[0]);
-                        PubnubManager.SuscribeToAreaOwnerChannel(s => GUIManager.ShowMessage(s, DoNothing));
+                        PubnubManager.SubscribeToAreaOwnerChannel(s => GUIManager.ShowMessage(s, DoNothing));
                     }
                 
                     WWWManager.GetAreasWithPlayerBanks();
@@ -502,7 +502,7 @@ namespace DrasaNia
             if (GameManager.GameMode == GameMode.Game)
             {
                 //subscribe to pubnub tracking channel 
-                PubnubManager.SubScribeToTrackingChannels();
+                PubnubManager.SubscribeToTrackingChannels();
             }
                 
         }

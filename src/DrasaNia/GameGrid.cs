@@ -34,7 +34,7 @@ namespace DrasaNia
 
         public IEnumerable<Area> HumanFactionAreas
         {
-            get { return gameGrid.Values.Where(a => IsHumaneCell(a)); }
+            get { return gameGrid.Values.Where(a => IsHumanCell(a)); }
         }
 
         public IEnumerable<Area> EvolvedFactionAreas
@@ -66,7 +66,7 @@ namespace DrasaNia
             return area.Claimed && area.ownerID == GameManager.PlayerData.ID;
         }
 
-        static bool IsHumaneCell(Area area)
+        static bool IsHumanCell(Area area)
         {
             return area.Claimed && area.ownerFaction.Value == Faction.Human;
         }

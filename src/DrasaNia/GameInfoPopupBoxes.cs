@@ -55,7 +55,7 @@ namespace DrasaNia
             // is told before the boxes hide.
             if (GameManager.GameMode == GameMode.Tutorial)
             {
-                if (TutorialManager.CanDimissDialog())
+                if (TutorialManager.CanDismissDialog())
                 {
                     TutorialManager.NotifyDialogDismissed();
                     Dismiss();

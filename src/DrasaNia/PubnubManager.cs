@@ -208,7 +208,7 @@ namespace DrasaNia
 		/// Subscribes the tracking and raid channels of the territories covering the block around
 		/// the camera, and leaves those of territories no longer covered.
 		/// </summary>
-		public void SubScribeToTrackingChannels()
+		public void SubscribeToTrackingChannels()
 		{
 			var block = Game.settings.GetBlock(GameManager.GetCameraGeoLocation());
 			var bbox = new List<double> { block.xMin, block.yMin, block.xMax, block.yMax };
@@ -362,7 +362,7 @@ namespace DrasaNia
 		/// Listens on the channel set by SetAreaOwnerChannel (leaving an earlier one); each message's
 		/// "msg" goes to the callback.
 		/// </summary>
-		public void SuscribeToAreaOwnerChannel(Action<string> onMessage)
+		public void SubscribeToAreaOwnerChannel(Action<string> onMessage)
 		{
 			onAreaOwnerMessage = onMessage;
 			if (subscribedAreaOwnerChannel != null && subscribedAreaOwnerChannel != areaOwnerChannel)

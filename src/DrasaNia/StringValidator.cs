@@ -60,7 +60,7 @@ namespace DrasaNia {
 	public class StringLengthValidator:StringValidator {
 		private int minLength;
 		private int maxLength;
-		public StringLengthValidator(string stringname, int minLength, int maxLength):base(stringname) {
+		public StringLengthValidator(string stringName, int minLength, int maxLength):base(stringName) {
 			this.minLength = minLength;
 			this.maxLength = maxLength;
 		}

@@ -116,8 +116,8 @@ namespace DrasaNia
 		public bool CanRaid() { return IsStep(TutorialStep.Step8_1); }
 		public bool CanStopRaid() { return IsStep(TutorialStep.Step7_2, TutorialStep.Step8_2); }
 		public bool CanShowInfo() { return CurrentStep >= TutorialStep.Step4_1; }
-		public bool CanDimissMessage() { return true; }
-		public bool CanDimissDialog() { return CurrentStep >= TutorialStep.Step2_2; }
+		public bool CanDismissMessage() { return true; }
+		public bool CanDismissDialog() { return CurrentStep >= TutorialStep.Step2_2; }
 
 		#endregion Allowed Actions
 
@@ -125,11 +125,11 @@ namespace DrasaNia
 
 		public void NotifyClickedOnPlayer() { Advance(TutorialStep.Step2_1); }
 		public void NotifyDialogDismissed() { Advance(TutorialStep.Step2_2); }
-		public void NotifiyOnAreaClick() { Advance(TutorialStep.Step3_1); }
+		public void NotifyOnAreaClick() { Advance(TutorialStep.Step3_1); }
 		public void NotifyOnPOIClicked() { }
 		public void NotifyAreaClaimed() { Advance(TutorialStep.Step4_1); }
 		public void NotifyPOIHarvested() { Advance(TutorialStep.Step5_1); }
-		public void NotifyResourcesTransferedToBase() { Advance(TutorialStep.Step6_1); }
+		public void NotifyResourcesTransferredToBase() { Advance(TutorialStep.Step6_1); }
 
 		/// <summary>
 		/// Only the dismissal of the step's own instruction counts: another message (an error

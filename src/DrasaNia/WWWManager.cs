@@ -87,12 +87,12 @@ namespace DrasaNia
 			Console.Log(ConsoleMessageType.WWW, "----------" + response.DataAsText);
 		}
 
-		private static Action<bool, JSONNode, string> MakeHandler<T>(Func<JSONNode, T> parser, Action<T> sucessHandler,
+		private static Action<bool, JSONNode, string> MakeHandler<T>(Func<JSONNode, T> parser, Action<T> successHandler,
 		                                                             Action<string> failHandler)
 		{
-			return (sucess, json, text) =>
+			return (success, json, text) =>
 					{
-						if (sucess)
+						if (success)
 						{
 							if (json.HasKey("success") && json["success"] != null && !json["success"].AsBool)
 							{
@@ -112,7 +112,7 @@ namespace DrasaNia
                             else
                             {
                                 T data = parser(json);
-                                sucessHandler(data);
+                                successHandler(data);
 				    		}
 						}
 						else
@@ -344,10 +344,10 @@ namespace DrasaNia
 			                                        error => GameBehaviour.GUIManager.ShowError(error, DoNothing));
 		}
 
-		void GetTeamsNearby(GeoLocation geoLocation, float radiusInKM, Action<List<TeamData>> onGetTeamsNearbySucess,
+		void GetTeamsNearby(GeoLocation geoLocation, float radiusInKM, Action<List<TeamData>> onGetTeamsNearbySuccess,
 		                    Action<string> onGetTeamsNearbyFailure)
 		{
-			Get(MakeHandler(TeamListParser, onGetTeamsNearbySucess, onGetTeamsNearbyFailure), true, "team/near", "lat",
+			Get(MakeHandler(TeamListParser, onGetTeamsNearbySuccess, onGetTeamsNearbyFailure), true, "team/near", "lat",
 			    geoLocation.Lattitude, "lon", geoLocation.Longitude, "radius", radiusInKM);
 		}
 
@@ -376,10 +376,10 @@ namespace DrasaNia
 
 		public void InviteFriend(string email)
 		{
-			Post(MakeHandler(EmptyParser, obj => InInviteFriendSuccess(email), ShowError), true, "user/invite", "emails", email);
+			Post(MakeHandler(EmptyParser, obj => OnInviteFriendSuccess(email), ShowError), true, "user/invite", "emails", email);
 		}
 
-		void InInviteFriendSuccess(string email)
+		void OnInviteFriendSuccess(string email)
 		{
             GameBehaviour.GUIManager.inviteFriendsPanel.DecInvitesLeft();			
 			
@@ -424,7 +424,7 @@ namespace DrasaNia
 			GameBehaviour.GameManager.AddMoneyToPlayerAndTotal(poiData);
 			GameBehaviour.GUIManager.UpdateHud();
 			GameBehaviour.GameManager.ShowHarvestEffectPrefab(GameBehaviour.Game.GetPOI(poiId).transform.position);
-			GameBehaviour.Game.DecPOIResorucesOfAnArea(areaId, poiId, poiData);
+			GameBehaviour.Game.DecPOIResourcesOfAnArea(areaId, poiId, poiData);
 			GameBehaviour.GUIManager.ShowNotification(string.Format("{0} coins and {1} energy has been harvested.", poiData.coins, poiData.energy));
 			if (isDrone)
 			{
@@ -527,13 +527,13 @@ namespace DrasaNia
 
 		PubnubRaidData EndRaidParser(JSONNode json)
 		{
-			RaidEventType evenType = json["result"]["status"].ToString().Trim().ToLower().Equals("\"finished\"") ? RaidEventType.End : RaidEventType.Block;
+			RaidEventType eventType = json["result"]["status"].ToString().Trim().ToLower().Equals("\"finished\"") ? RaidEventType.End : RaidEventType.Block;
 
 			PubnubRaidData raidData = new PubnubRaidData
 			                          {
 										  raiderID = (string)json["result"]["raiderId"], 
 			                              areaID = (string)json["result"]["areaId"], 
-			                              raidEventType = evenType, 
+			                              raidEventType = eventType, 
 			                              coin = json["result"]["resources"]["coin"].AsInt,
 			                              energy = json["result"]["resources"]["energy"].AsInt
 			                          };
@@ -653,12 +653,12 @@ namespace DrasaNia
 			Post(MakeHandler(TransferParserBank, handleResponse, onError), false, url);
 		}
 
-		private void OnTransferMoneyPlayerToBankSuccess(string areaId, string bankPOIId, Resources resourcesTranferred, bool isDrone)
+		private void OnTransferMoneyPlayerToBankSuccess(string areaId, string bankPOIId, Resources resourcesTransferred, bool isDrone)
 		{
-			GameBehaviour.Game.IncPOIResorucesOfAnArea(areaId, bankPOIId, resourcesTranferred);
-			GameBehaviour.Game.DropMoney(resourcesTranferred);
+			GameBehaviour.Game.IncPOIResourcesOfAnArea(areaId, bankPOIId, resourcesTransferred);
+			GameBehaviour.Game.DropMoney(resourcesTransferred);
 			GetAreasWithPlayerBanks();
-			GameBehaviour.GUIManager.ShowNotification(string.Format("{0} coins & {1} energy points have been tranfered to bank.", resourcesTranferred.coins, resourcesTranferred.energy));
+			GameBehaviour.GUIManager.ShowNotification(string.Format("{0} coins & {1} energy points have been tranfered to bank.", resourcesTransferred.coins, resourcesTransferred.energy));
 			if (isDrone)
 			{
 				GameBehaviour.Game.localDrone.Return();
@@ -668,7 +668,7 @@ namespace DrasaNia
 		private void OnTransferMoneyBankToPlayerSuccess(string areaId, string bankPOIId, Resources poiData, bool isDrone)
 		{
 			GameBehaviour.Game.PickupMoney(poiData);
-			GameBehaviour.Game.DecPOIResorucesOfAnArea(areaId, bankPOIId, poiData);
+			GameBehaviour.Game.DecPOIResourcesOfAnArea(areaId, bankPOIId, poiData);
 			GetAreasWithPlayerBanks();
 			GameBehaviour.GUIManager.ShowNotification(string.Format("{0} coins & {1} energy points have been tranfered from bank.", poiData.coins, poiData.energy));
 			if (isDrone)
@@ -721,7 +721,7 @@ namespace DrasaNia
 				if (GameBehaviour.TutorialManager.CanClickOnTransferToBase())
 				{
 					handleResponse(new Resources{coins = GameBehaviour.GameManager.PlayerData.carriedCoins, energy = GameBehaviour.GameManager.PlayerData.carriedEnergy});
-					GameBehaviour.TutorialManager.NotifyResourcesTransferedToBase();
+					GameBehaviour.TutorialManager.NotifyResourcesTransferredToBase();
 				}
 			}
 			else

@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 namespace DrasaNia
 {
-    public static class PointOfInterestCategoryExtenesions
+    public static class PointOfInterestCategoryExtensions
     {
         /// <summary>
         /// Maps numeric category ids from map data to gameplay categories. Keys must be unique; an
@@ -58,9 +58,9 @@ namespace DrasaNia
         /// Lower-cased enum name, e.g. Bank gives "bank". Parse relies on this exact form, so
         /// renaming an enum member changes the wire string.
         /// </summary>
-        public static string ToDataString(this PointOfInterestCategory catergory)
+        public static string ToDataString(this PointOfInterestCategory category)
         {
-            return catergory.ToString().ToLower();
+            return category.ToString().ToLower();
         }
 
         /// <summary>

@@ -94,7 +94,7 @@ namespace DrasaNia
 
 		#endregion
 		#endregion
-		#region PropertiesgetvsetCa
+		#region Properties
 
 		public List<string> ClaimedAreaIDs { get; set; }
 
@@ -393,10 +393,10 @@ namespace DrasaNia
 						// Same rule as for players: each drone needs an entry in
 						// listOfDronesLastUpdateTimes, and CreateOtherDrone writes it before
 						// instantiating.
-						float lastPlayerUpdateTime = listOfDronesLastUpdateTimes[otherDroneID];
+						float lastDroneUpdateTime = listOfDronesLastUpdateTimes[otherDroneID];
 						float currentTime = Time.timeSinceLevelLoad;
 
-						if (Math.Abs(currentTime - lastPlayerUpdateTime) > waitForPlayerUpdateTime)
+						if (Math.Abs(currentTime - lastDroneUpdateTime) > waitForPlayerUpdateTime)
 						{
 							disconnectedDrones.Add(otherDroneID);
 						}
@@ -427,13 +427,13 @@ namespace DrasaNia
             otherPlayerData.lon = trackingData.lon;
             otherPlayerData.rotation = trackingData.rotation;
 		    
-			var icon = Instantiate(GUIManager.pointerForOtherPlayers, GUIManager.mapGrid) as PlayerGameIcon;
+			var icon = Instantiate(GUIManager.pointerForOtherPlayers, GUIManager.mapGrid);
 			playerPointers[otherPlayerData.ID] = icon;
 			icon.name = otherPlayerData.ID;
-			icon.GetComponent<PlayerGameIcon>().Init(otherPlayerData);
+			icon.Init(otherPlayerData);
 			icon.transform.SetRotationY(otherPlayerData.rotation);
 
-			//3) position
+			// position
 			var point = Game.Map[new GeoLocation(otherPlayerData.lon, otherPlayerData.lat)];
 			icon.transform.position = point;
 			// Position and ReportedPosition start equal so the icon does not animate in from the
@@ -737,8 +737,7 @@ namespace DrasaNia
 			//Occurs when the user refreshed
 			if (previousPlayerArea == null)
 			{
-				var playerArea = Game.GetAreaOfGeoLocation(geoLocation);
-				previousPlayerArea = playerArea;
+				previousPlayerArea = Game.GetAreaOfGeoLocation(geoLocation);
 			}
 			else
 			{
@@ -750,8 +749,7 @@ namespace DrasaNia
 				}
 				else
 				{
-					var newArea = Game.GetAreaOfGeoLocation(geoLocation);
-					previousPlayerArea = newArea;
+					previousPlayerArea = Game.GetAreaOfGeoLocation(geoLocation);
 				}
 			}
 
@@ -791,7 +789,7 @@ namespace DrasaNia
 			}
 
 			Console.Log(ConsoleMessageType.WWW, "Updating drone information for " + id);
-			var drone = Instantiate(GUIManager.droneForOtherPlayers, GUIManager.mapGrid) as Drone;
+			var drone = Instantiate(GUIManager.droneForOtherPlayers, GUIManager.mapGrid);
 			// faction is nullable and read with .Value, so a drone message without a faction
 			// throws here.
 			drone.Init(id, droneData.faction.Value);
@@ -799,7 +797,7 @@ namespace DrasaNia
 			drone.name = id;
 			drone.transform.SetRotationY(droneData.rotation);
 
-			//3) position
+			// position
 			var point = Game.Map[new GeoLocation(droneData.lon, droneData.lat)];
 			drone.transform.position = point;
 			drone.ReportedPosition = point;
@@ -819,19 +817,19 @@ namespace DrasaNia
 			listOfPlayerLastUpdateTime[playerPubnubData.id] = Time.timeSinceLevelLoad;
 		}
 
-		private void UpdatePlayerPointerLocation(PubnubTrackingData playerData)
+		private void UpdatePlayerPointerLocation(PubnubTrackingData trackingData)
 		{
-			var data = playerPointers[playerData.id].PlayerData;
-			var icon = playerPointers[playerData.id];
-			data.lat = playerData.lat;
-			data.lon = playerData.lon;
-			data.rotation = playerData.rotation;
+			var data = playerPointers[trackingData.id].PlayerData;
+			var icon = playerPointers[trackingData.id];
+			data.lat = trackingData.lat;
+			data.lon = trackingData.lon;
+			data.rotation = trackingData.rotation;
 
 			var point = Game.Map[new GeoLocation(data.lon, data.lat)];
 			icon.ReportedPosition = point;
 			icon.transform.SetRotationY(data.rotation);
 			Console.Log(ConsoleMessageType.Pubnub, string.Format("Updating player {0} position {1} and rotation {2}", data.nickName, point, data.rotation));
-			listOfPlayerLastUpdateTime[playerData.id] = Time.timeSinceLevelLoad;
+			listOfPlayerLastUpdateTime[trackingData.id] = Time.timeSinceLevelLoad;
 		}
 
 		private void UpdateDroneLocation(PubnubTrackingData droneData)

@@ -183,9 +183,9 @@ namespace DrasaNia
 		void GetPolygonData(GeoLocation location, int zoom)
 		{
 			int tilesPerRow = Mathf.FloorToInt(Mathf.Pow(2, zoom));
-			int x = Mathf.FloorToInt((float)(tilesPerRow * ((location.Longitude + 180) / 360.0f)));
-			float lRadians = 0.017453292f * location.Lattitude;
-			int y = Mathf.FloorToInt((float)(tilesPerRow * (1 - (Mathf.Log(Mathf.Tan(lRadians) + Sec(lRadians)) / Mathf.PI)) / 2));
+			int x = Mathf.FloorToInt(tilesPerRow * ((location.Longitude + 180) / 360.0f));
+			float lRadians = Mathf.Deg2Rad * location.Lattitude;
+			int y = Mathf.FloorToInt(tilesPerRow * (1 - (Mathf.Log(Mathf.Tan(lRadians) + Sec(lRadians)) / Mathf.PI)) / 2);
 
 			string url = string.Format(buildingTileUrl, zoom, x, y);
 			Console.Log(ConsoleMessageType.WWW, location.ToString());
@@ -206,10 +206,10 @@ namespace DrasaNia
 			return 1 / Mathf.Cos(angle);
 		}
 
-		void OnGetPolygonDataSuccess(List<FeatureData> feature)
+		void OnGetPolygonDataSuccess(List<FeatureData> features)
 		{
-            GameBehaviour.GameManager.FeatureData = feature;
-			Singleton<MeshBuildingGenerator>.Instance.GenerateMeshWithData(feature);
+            GameBehaviour.GameManager.FeatureData = features;
+			Singleton<MeshBuildingGenerator>.Instance.GenerateMeshWithData(features);
 			GameBehaviour.GUIManager.LoadingManager.StopBuildingsLoading();
 		}
 
@@ -222,7 +222,7 @@ namespace DrasaNia
 			foreach (JSONNode feature in featureArray)
 			{
 				float height = 0;
-				List<PolygonData> PD = new List<PolygonData>();
+				List<PolygonData> vertices = new List<PolygonData>();
 
 				for (int i = 0; i < feature["geometry"]["coordinates"].AsArray.Count; i++)
 				{
@@ -236,12 +236,12 @@ namespace DrasaNia
 		                    float lon = vertex[0].AsFloat;
 		                    float lat = vertex[1].AsFloat;
 		                    p.vertexPos = GameBehaviour.Game.Map[new GeoLocation(lon, lat)];
-		                    PD.Add(p);
+		                    vertices.Add(p);
 		                }
 		            }
 		        }
 
-                if (PD.Count > 0)
+                if (vertices.Count > 0)
 				{
 					if (feature["properties"].HasKey("height"))
 					{
@@ -250,7 +250,7 @@ namespace DrasaNia
                     FeatureData f = new FeatureData
                     {
                         height = height,
-                        polyData = PD
+                        polyData = vertices
                     };
 
                     list.Add(f);
@@ -281,7 +281,7 @@ namespace DrasaNia
 			}
 
 			GameBehaviour.GameManager.PlayGame();
-			GameBehaviour.Game.localPlayerIcon.GetComponent<PlayerGameIcon>().Init(player);
+			GameBehaviour.Game.localPlayerIcon.Init(player);
 		}
 
 		public void UpdatePlayerData()
@@ -572,7 +572,6 @@ namespace DrasaNia
 
 		public void RefreshRaid(string raidId, Action<RaidData> onDone)
 		{
-			Action<RaidData> handleResponse = onDone;
 			if (GameBehaviour.GameManager.GameMode == GameMode.Tutorial)
 			{
 				if (GameBehaviour.TutorialManager.CanRaid())
@@ -582,7 +581,7 @@ namespace DrasaNia
 			}
 			else
 			{
-				Get(MakeHandler(RaidDetailsParser, handleResponse, ShowError), false, string.Format("area/getRaidById/{0}", raidId));
+				Get(MakeHandler(RaidDetailsParser, onDone, ShowError), false, string.Format("area/getRaidById/{0}", raidId));
 			}
 		}
 
@@ -877,11 +876,11 @@ namespace DrasaNia
 		{
 			Console.Log(ConsoleMessageType.WWW, "Parsing....");
 			List<PointOfInterestData> pois = json["pois"].AsArray.Childs.Select(POIParser).ToList();
-			List<Area> grids = json["grid"].AsArray.Childs.Select(AreaParser).ToList();
+			List<Area> areas = json["grid"].AsArray.Childs.Select(AreaParser).ToList();
 			Dictionary<string, BankDetails> banksDetails = json["bankDetails"].AsArray.Childs.Select(BankDetailsParser).ToDictionary(ChooseBankId);
-			DictionaryGrid areaDictionary = new DictionaryGrid(grids.Select(ChoosePosition));
+			DictionaryGrid areaDictionary = new DictionaryGrid(areas.Select(ChoosePosition));
 
-			foreach (Area area in grids)
+			foreach (Area area in areas)
 			{
 				areaDictionary[(StringPoint)area.id] = area;
 			}
@@ -930,10 +929,10 @@ namespace DrasaNia
 
 		private Area AreaParser(JSONNode json)
 		{
-			JSONArray features = json["geometry"]["coordinates"].AsArray[0].AsArray;
+			JSONArray coordinates = json["geometry"]["coordinates"].AsArray[0].AsArray;
 			string id = json["properties"]["quadkeyId"];
 
-			IEnumerable<GeoLocation> points = features.Cast<JSONNode>().Select(c => c.AsArray).Select(ToGeoLocation);
+			IEnumerable<GeoLocation> points = coordinates.Cast<JSONNode>().Select(c => c.AsArray).Select(ToGeoLocation);
 
 			Area area = new Area
 			            {
@@ -945,11 +944,11 @@ namespace DrasaNia
 							raidData = new RaidData()
 			            };
 
-			area.geoLocation = Median(area.cellGeoVertices);
+			area.geoLocation = Mean(area.cellGeoVertices);
 			return area;
 		}
 
-		private GeoLocation Median(ICollection<GeoLocation> points)
+		private GeoLocation Mean(ICollection<GeoLocation> points)
 		{
 			Vector2 sum = points.Aggregate(Vector2.zero, Sum);
 			return new GeoLocation(sum/points.Count);
@@ -1055,15 +1054,14 @@ namespace DrasaNia
 			StartCoroutine(CallGetBuildings(www, handler, onError));
 		}
 
-	    public IEnumerator CallGetBuildings(WWW www, Action<bool, JSONNode, string> onSuccess, Action onError)
+	    public IEnumerator CallGetBuildings(WWW www, Action<bool, JSONNode, string> handler, Action onError)
 		{
             yield return www;
 
 			if (string.IsNullOrEmpty(www.error))
 			{
-									var data = www.text;
-									JSONNode json = JSON.Parse(data);
-				onSuccess(true, json, string.Empty);
+				JSONNode json = JSON.Parse(www.text);
+				handler(true, json, string.Empty);
 			}
 			else
 			{

@@ -27,7 +27,7 @@ public class DragButton : GameBehaviour
 
     public void Start()
     {
-        transform.position = from.transform.position;
+        transform.position = from.position;
         state = State.Closed;
     }
 
@@ -71,8 +71,7 @@ public class DragButton : GameBehaviour
 
         if (state == State.Open)
         {
-            var left = AnimateLeft();
-            animationCoroutine = left;
+            animationCoroutine = AnimateLeft();
         }
         else
         {
@@ -98,7 +97,7 @@ public class DragButton : GameBehaviour
             transform.TranslateX(-speed * Time.deltaTime);
         }
 
-        transform.position = to.transform.position;
+        transform.position = to.position;
         // Once open, the button shows the close sprite, and AnimateRight sets it back to the open
         // sprite.
         GetComponent<UI2DSprite>().sprite2D = closeSprite;
@@ -112,7 +111,7 @@ public class DragButton : GameBehaviour
             transform.TranslateX(speed * Time.deltaTime);
         }
 
-        transform.position = from.transform.position;
+        transform.position = from.position;
         GetComponent<UI2DSprite>().sprite2D = openSprite;
     }
 

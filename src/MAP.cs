@@ -88,8 +88,8 @@ public class Tile
 /// </summary>
 public class TileCover
 {
-	private double d2r=(double)Math.PI *2/360;
-    private double r2d=360/((double)Math.PI *2);
+	private double d2r=Math.PI *2/360;
+    private double r2d=360/(Math.PI *2);
 
 	public TileCover(){}
 
@@ -179,17 +179,17 @@ public class TileCover
 	/// </summary>
 	public void polygonCover(ref Dictionary<string,bool> tileHash,ref List<Tile> tileArray, List<List<double>> geom,int zoom) {
         var intersections = new List<TilePoint>();
-        var f1 = lineCover(ref tileHash,geom, zoom);
-        for(int pos = 0, len = f1.Count, i = len - 1; pos < len; i = pos++) {
+        var ringTiles = lineCover(ref tileHash,geom, zoom);
+        for(int pos = 0, len = ringTiles.Count, i = len - 1; pos < len; i = pos++) {
             var next = (pos + 1) % len;
-			var y=f1[pos].y;
+			var y=ringTiles[pos].y;
             // Keeps a point only if its row lies between its neighbours' rows, so that it is not a
             // local top or bottom, and it is not level with the next point.
-            if(y > f1[i].y || y > f1[next].y) {
-                if(y < f1[i].y || y < f1[next].y) {
-                    if(y != f1[next].y) {
+            if(y > ringTiles[i].y || y > ringTiles[next].y) {
+                if(y < ringTiles[i].y || y < ringTiles[next].y) {
+                    if(y != ringTiles[next].y) {
                         // adding intersection;
-						intersections.Add(f1[pos]);
+						intersections.Add(ringTiles[pos]);
                     }
                 }
             }
@@ -251,8 +251,8 @@ public class TileCover
             y = Math.Floor(y0);
             // This is the fraction of the edge travelled before the first vertical grid line. For
             // example, x0=2.25 and dx=1.5 give (1+2-2.25)/1.5 = 0.5.
-            var tMaxX = dx != 0 ? Math.Abs(((dx > 0 ? 1 : 0) + x - x0) / dx) : 2147483647;
-            var tMaxY = dy != 0 ? Math.Abs(((dy > 0 ? 1 : 0) + y - y0) / dy) : 2147483647;
+            var tMaxX = dx != 0 ? Math.Abs(((dx > 0 ? 1 : 0) + x - x0) / dx) : int.MaxValue;
+            var tMaxY = dy != 0 ? Math.Abs(((dy > 0 ? 1 : 0) + y - y0) / dy) : int.MaxValue;
 
             // This is the fraction of the edge needed to cross one whole tile; a dx of 0 gives
             // infinity, which never wins the comparison below.
@@ -301,7 +301,7 @@ public class TileCover
     /// </summary>
     public Tile pointToTileFraction(double lon,double lat, double z) {
         var sin = Math.Sin(lat * d2r);
-        var z2 =(double)Math.Pow(2, z);
+        var z2 =Math.Pow(2, z);
         var x = z2 * (lon / 360 + .5);
         var y = z2 * (.5 - 0.25 * Math.Log((1 + sin) / (1 - sin)) / Math.PI);
         return new Tile(x, y, z);
@@ -318,8 +318,8 @@ public class TileCover
     /// <summary>
     /// Reverses toID, so 610 gives z=2, xy=19, x=3, y=2. The key must be an integer string.
     /// </summary>
-    public Tile fromID(string idS) {
-        double id=long.Parse(idS);
+    public Tile fromID(string key) {
+        double id=long.Parse(key);
         var z = (int)(id % 32);
         var dim = 2 * (1 << z);
         var xy = (id - z) / 32;

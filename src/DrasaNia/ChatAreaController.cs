@@ -64,12 +64,12 @@ namespace DrasaNia
         /// </summary>
         private static int CompareTime(Transform x, Transform y)
         {
-            var xx = x.GetComponent<ChatMessageBox>();
-            var yy = y.GetComponent<ChatMessageBox>();
+            var xMessage = x.GetComponent<ChatMessageBox>();
+            var yMessage = y.GetComponent<ChatMessageBox>();
             // The sign is reduced to -1, 0 or 1 from the long difference, since casting it to int
             // could wrap.
-            var return_value = -(xx.TimeToken - yy.TimeToken);
-            return return_value >= 0 ? (return_value > 0) ? 1 : 0 : -1;
+            var difference = -(xMessage.TimeToken - yMessage.TimeToken);
+            return difference >= 0 ? (difference > 0) ? 1 : 0 : -1;
         }
 
         public void Reset(Sprite factionIcon, string factionName)
@@ -190,7 +190,7 @@ namespace DrasaNia
 
         public void UpdateChatMessage(UITable gridParent, ChatMessageData chatMessageData)
         {
-            gridParent.GetComponent<UITable>().enabled = true;
+            gridParent.enabled = true;
             var newMessage = GLMonoBehaviour.Instantiate<ChatMessageBox>(messageBoxPrefab, gridParent.gameObject);
             newMessage.transform.ResetLocal();
             // The object is named after its time token so rows can be told apart in the hierarchy.

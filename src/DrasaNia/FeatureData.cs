@@ -110,18 +110,18 @@ namespace DrasaNia
 		
 			for (int i=0; i < numBaseVerts; ++i)
 			{
-				bool duplicate = true;
+				bool isNew = true;
 				foreach(Vector2 point in points)
 				{
 					// Points closer than 0.01 in XZ count as the same point; the flag is true when
 					// no such point exists yet.
 					if ((verts[i].To2DXZ() - (point)).magnitude < 0.01f)
 					{
-						duplicate = false;
+						isNew = false;
 					}
 				}
 				
-				if (duplicate)
+				if (isNew)
 				{
 					points.Add(verts[i].To2DXZ());
 				}

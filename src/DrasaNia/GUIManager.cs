@@ -823,11 +823,11 @@ namespace DrasaNia
         /// <summary>
         /// Old buttons are removed before Init so items from the previous menu do not pile up.
         /// </summary>
-        private void ShowPopupMenu<T>(PopupSettings<T> settings , T area , GeoLocation location)
+        private void ShowPopupMenu<T>(PopupSettings<T> settings , T target , GeoLocation location)
         {
             popupMenu.gameObject.SetActive(true);
             popupMenu.CleanChildren();
-            popupMenu.Init(settings, area, location);
+            popupMenu.Init(settings, target, location);
         }
 
         #endregion

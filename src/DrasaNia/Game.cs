@@ -45,7 +45,7 @@ namespace DrasaNia
         GeoToUnityMap map;
 
         private GameGrid gameGrid;
-        private PointOfInterest AnimatedPointsOfInterest;
+        private PointOfInterest animatedPointOfInterest;
         private Dictionary<string, PointOfInterest> pointsOfInterest;
         private Dictionary<string, PointOfInterestData> pointsOfInterestData;
         private Dictionary<string, PlayerBase> playerBases;
@@ -91,8 +91,8 @@ namespace DrasaNia
             // One shared icon is created from the prefab at the SecretPoi category index and
             // reused for every clicked POI, so the prefab list must be ordered to match that enum
             // value.
-            AnimatedPointsOfInterest = Instantiate(pointOfInterestPrefabs[(int)PointOfInterestCategory.SecretPoi]);
-            AnimatedPointsOfInterest.gameObject.SetActive(false);
+            animatedPointOfInterest = Instantiate(pointOfInterestPrefabs[(int)PointOfInterestCategory.SecretPoi]);
+            animatedPointOfInterest.gameObject.SetActive(false);
 
             raidsInProgress = new List<RaidData>();
         }
@@ -258,26 +258,26 @@ namespace DrasaNia
         {
             Console.Log(ConsoleMessageType.Input, "POI Clicked");
             var poi = pointsOfInterestData[pointOfInterestID];
-            AnimatedPointsOfInterest.gameObject.SetActive(true);
-            AnimatedPointsOfInterest.category = category;
-            AnimatedPointsOfInterest.transform.position = poiPosition;
-            if (AnimatedPointsOfInterest.PoiToToggle) AnimatedPointsOfInterest.PoiToToggle.SetActive(true);
-            AnimatedPointsOfInterest.PoiToToggle = poiToToggle;
-            AnimatedPointsOfInterest.Init(poi);
-            AnimatedPointsOfInterest.SetGraphics(category);
+            animatedPointOfInterest.gameObject.SetActive(true);
+            animatedPointOfInterest.category = category;
+            animatedPointOfInterest.transform.position = poiPosition;
+            if (animatedPointOfInterest.PoiToToggle) animatedPointOfInterest.PoiToToggle.SetActive(true);
+            animatedPointOfInterest.PoiToToggle = poiToToggle;
+            animatedPointOfInterest.Init(poi);
+            animatedPointOfInterest.SetGraphics(category);
             poiToToggle.SetActive(false);
 
             if (GameManager.GameMode == GameMode.Tutorial)
             {
                 if (TutorialManager.CanClickOnPOI())
                 {
-                    GUIManager.ShowPOIPopup(poi, AnimatedPointsOfInterest.MapAnimator);
+                    GUIManager.ShowPOIPopup(poi, animatedPointOfInterest.MapAnimator);
                     TutorialManager.NotifyOnPOIClicked();
                 }
             }
             else
             {
-                GUIManager.ShowPOIPopup(poi, AnimatedPointsOfInterest.MapAnimator);
+                GUIManager.ShowPOIPopup(poi, animatedPointOfInterest.MapAnimator);
             }
         }
 
@@ -291,14 +291,14 @@ namespace DrasaNia
                     var poi = pointsOfInterestData[pointOfInterestID];
                     // The popup uses the shared animated icon's animator and not the mapAnimator
                     // argument.
-                    GUIManager.ShowPOIPopup(poi, AnimatedPointsOfInterest.MapAnimator);
+                    GUIManager.ShowPOIPopup(poi, animatedPointOfInterest.MapAnimator);
                     TutorialManager.NotifyOnPOIClicked();
                 }
             }
             else
             {
                 var poi = pointsOfInterestData[pointOfInterestID];
-                GUIManager.ShowPOIPopup(poi, AnimatedPointsOfInterest.MapAnimator);
+                GUIManager.ShowPOIPopup(poi, animatedPointOfInterest.MapAnimator);
             }
         }
 
@@ -398,17 +398,17 @@ namespace DrasaNia
             return gameGrid[areaId].PointsOfInterest.Find(b => b.id == poiID);
         }
 
-        public void PickupMoney(Resources poi)
+        public void PickupMoney(Resources resources)
         {
-            GameManager.PlayerData.carriedCoins += poi.coins;
-            GameManager.PlayerData.carriedEnergy += poi.energy;
+            GameManager.PlayerData.carriedCoins += resources.coins;
+            GameManager.PlayerData.carriedEnergy += resources.energy;
             GUIManager.UpdateHud();
         }
 
-        public void DropMoney(Resources poi)
+        public void DropMoney(Resources resources)
         {
-            GameManager.PlayerData.carriedCoins -= poi.coins;
-            GameManager.PlayerData.carriedEnergy -= poi.energy;
+            GameManager.PlayerData.carriedCoins -= resources.coins;
+            GameManager.PlayerData.carriedEnergy -= resources.energy;
             GUIManager.UpdateHud();
         }
 
@@ -531,10 +531,8 @@ namespace DrasaNia
 
         void LinkPOIs(BoundingBoxData boundingBoxData)
         {
-            foreach (var a in gameGrid.Areas)
+            foreach (var area in gameGrid.Areas)
             {
-                var area = a;
-                // The copy into a local variable keeps the lambda bound to this iteration's area.
                 area.PointsOfInterest = boundingBoxData.pointsOfInterest.Where(p => IsInArea(area, p.geoLocation)).ToList();
             }
         }

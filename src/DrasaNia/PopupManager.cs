@@ -71,11 +71,11 @@ namespace DrasaNia{
 		/// <summary>
 		/// Calls the corresponding menus action.
 		/// </summary>
-		/// <param name="area">Area.</param>
-		public void ExecuteAction(T area){
+		/// <param name="target">Target.</param>
+		public void ExecuteAction(T target){
 			// Throws if the item was built with a null action; the target is passed through
 			// unchanged.
-			Action(area);
+			Action(target);
 		}
 	}
 
@@ -118,9 +118,9 @@ namespace DrasaNia{
 		/// </summary>
 		/// <returns>The enumerator.</returns>
 		public IEnumerator<PopupMenuItem<T>> GetEnumerator(){
-			// List's enumerator is a struct, so this cast boxes it; enumerating after an Add
+			// List's enumerator is a struct, so returning it boxes it; enumerating after an Add
 			// throws.
-			return (IEnumerator<PopupMenuItem<T>>) menuItems.GetEnumerator();
+			return menuItems.GetEnumerator();
 		}
 	}
 

@@ -38,19 +38,19 @@ namespace DrasaNia
 			locationToSnapTo = location;
 			int currentCount = 0;
 			foreach(var item in settings) {
-				PopupButton newMenu;
+				PopupButton newButton;
 				
 				
 				if(item.position == PopupButtonPosition.BottomLeft) {
-					newMenu = GLMonoBehaviour.Instantiate(popupButtonsPrefabLeft, BottomLeftAnchor.gameObject);
+					newButton = GLMonoBehaviour.Instantiate(popupButtonsPrefabLeft, BottomLeftAnchor.gameObject);
 				} else if(item.position == PopupButtonPosition.TopLeft) {
-					newMenu = GLMonoBehaviour.Instantiate(popupButtonsPrefabLeft, TopLeftAnchor.gameObject);
+					newButton = GLMonoBehaviour.Instantiate(popupButtonsPrefabLeft, TopLeftAnchor.gameObject);
 				} else if (item.position == PopupButtonPosition.BottomRight) {
 
-					newMenu = GLMonoBehaviour.Instantiate(popupButtonsPrefabRight, BottomRightAnchor.gameObject);
+					newButton = GLMonoBehaviour.Instantiate(popupButtonsPrefabRight, BottomRightAnchor.gameObject);
 				} else if (item.position == PopupButtonPosition.TopRight) {
 					
-					newMenu = GLMonoBehaviour.Instantiate(popupButtonsPrefabRight, TopRightAnchor.gameObject);
+					newButton = GLMonoBehaviour.Instantiate(popupButtonsPrefabRight, TopRightAnchor.gameObject);
 				} else {
 					// An item with an unhandled position ends Init at once: later items are not
 					// created and the in-animation never starts.
@@ -65,13 +65,13 @@ namespace DrasaNia
 					   TutorialManager.CurrentStep == TutorialStep.Step6_1 && item.Label == "Transfer to Base" ||
 					   TutorialManager.CurrentStep == TutorialStep.Step7_2 && item.Label == "Block Raid" ||
 					   TutorialManager.CurrentStep == TutorialStep.Step8_1 && item.Label == "Start Raid") {
-						newMenu.GetComponentInChildren<TweenColor>().PlayForward();
+						newButton.GetComponentInChildren<TweenColor>().PlayForward();
 					}
 				}
 
-				newMenu.Init(item, target);
-				newMenu.ShowButton();
-				buttons.Add(newMenu);
+				newButton.Init(item, target);
+				newButton.ShowButton();
+				buttons.Add(newButton);
 				currentCount++;
 			}
 			Console.Log(ConsoleMessageType.GUI, "Popup Instantiated");
@@ -101,7 +101,7 @@ namespace DrasaNia
 		/// Mirror of AnimateIn; OnAnimationOutDone fires only after the fade reaches 0.
 		/// </summary>
 		private IEnumerator AnimateOut() {
-			var time = (float) 0;
+			float time = 0;
 			while (time < animationTime) {
 				var fraction = (time / animationTime);
 				SetPhase(1 - fraction);

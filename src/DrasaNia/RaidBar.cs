@@ -52,17 +52,17 @@ namespace DrasaNia
 			// Each limit is in minutes: the smaller of what the area holds and the free carry
 			// room, divided by the per-minute rate. Example: 300 coins, 120 free room, rate 10
 			// gives 12.
-			int coinLimit = Math.Min(maxCoins / raidData.coinRate, (GameManager.PlayerData.coinsCarryLimit - (int)GameManager.PlayerData.carriedCoins) / raidData.coinRate);
-			int energyLimit = Math.Min(maxEnergy / raidData.energyRate, (GameManager.PlayerData.energyCarryLimit - (int)GameManager.PlayerData.carriedEnergy) / raidData.energyRate);
+			int coinLimit = Math.Min(maxCoins / raidData.coinRate, (GameManager.PlayerData.coinsCarryLimit - GameManager.PlayerData.carriedCoins) / raidData.coinRate);
+			int energyLimit = Math.Min(maxEnergy / raidData.energyRate, (GameManager.PlayerData.energyCarryLimit - GameManager.PlayerData.carriedEnergy) / raidData.energyRate);
 
 			// The larger of the two limits sets the raid length, so the raid lasts until both
 			// resources are capped.
-			int minCarryLimit = Math.Max(coinLimit, energyLimit);
+			int raidMinutes = Math.Max(coinLimit, energyLimit);
 
 			raidDataMain = raidData;
 			areaUnderRaid = area;
 			// Minutes become seconds: 12 minutes gives 720.
-			currentTime = startTime = minCarryLimit*60.0f;
+			currentTime = startTime = raidMinutes*60.0f;
 			endAction = endActionLocal;
 			gameObject.SetActive (true);
 			tickRoutine = tickRaid ();

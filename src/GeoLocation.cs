@@ -56,7 +56,6 @@ public struct GeoLocation
     {
         float d_lat = location1.Lattitude - location2.Lattitude;
         float d_lon = location1.Longitude - location2.Longitude;
-        float a = Mathf.Sqrt(d_lat * d_lat + d_lon * d_lon);
-        return a;
+        return Mathf.Sqrt(d_lat * d_lat + d_lon * d_lon);
     }
 }

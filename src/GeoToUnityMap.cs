@@ -61,7 +61,7 @@ public class GeoToUnityMap : DrasaNia.GameBehaviour
             //convert Mercator Y to lat
             ((360 / Mathf.PI) * (
                 Mathf.Atan(
-                    Mathf.Exp((position.z + referencePosition.z) * 1 / 1113.195f * (Mathf.PI / 180)))))
+                    Mathf.Exp((position.z + referencePosition.z) / 1113.195f * (Mathf.PI / 180)))))
             - 90);
     }
 }

@@ -129,7 +129,7 @@ public class DictionaryGrid : IGrid<Area, StringPoint>
 
     #endregion Properties
 
-    #region IGrid<foo,StringPoint> members
+    #region IGrid<Area,StringPoint> members
 
     public bool Contains(StringPoint point)
     {
@@ -162,7 +162,7 @@ public class DictionaryGrid : IGrid<Area, StringPoint>
         }
     }
 
-    #endregion IGrid<foo,StringPoint> members
+    #endregion IGrid<Area,StringPoint> members
 
     #region Extra IGrid members
 

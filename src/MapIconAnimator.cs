@@ -23,7 +23,7 @@ public class MapIconAnimator : GameBehaviour
         if (gameObject.activeInHierarchy)
         {
             StopAllCoroutines();
-            StartCoroutine(AnimateOut__());
+            StartCoroutine(AnimateOutRoutine());
         }
     }
 
@@ -32,11 +32,11 @@ public class MapIconAnimator : GameBehaviour
         if (gameObject.activeInHierarchy)
         {
             StopAllCoroutines();
-            StartCoroutine(AnimateIn__());
+            StartCoroutine(AnimateInRoutine());
         }
     }
 
-    IEnumerator AnimateIn__()
+    IEnumerator AnimateInRoutine()
     {
         float time = 0f;
         while (time < animationTime)
@@ -61,13 +61,12 @@ public class MapIconAnimator : GameBehaviour
         {
             var c = vertexColor.color;
             // Only alpha is changed; the RGB of each object stays as it was.
-            var t = new Color(c.r, c.g, c.b, fraction);
-            vertexColor.color = t;
+            vertexColor.color = new Color(c.r, c.g, c.b, fraction);
             vertexColor.UpdateColors();
         }
     }
 
-    IEnumerator AnimateOut__()
+    IEnumerator AnimateOutRoutine()
     {
         float time = 0f;
         while (time < animationTime)

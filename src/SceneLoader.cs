@@ -10,21 +10,21 @@ public class SceneLoader : MonoBehaviour {
 	// Use this for initialization
 	public void Awake () 
 	{
-		SceneLoadLock lockScreen = GameObject.FindObjectOfType<SceneLoadLock>() as SceneLoadLock;
+		SceneLoadLock sceneLock = GameObject.FindObjectOfType<SceneLoadLock>();
 
 		// No lock means this scene was opened directly, so loading is routed through the Debug
 		// scene first.
-		if(lockScreen == null)
+		if(sceneLock == null)
 		{
 			DrasaNia.Console.Log(ConsoleMessageType.Game, "No scene lock found... loading debugging screen.");
-			lockScreen = (SceneLoadLock) Instantiate(sceneLockPrefab);
+			sceneLock = Instantiate(sceneLockPrefab);
 			// The lock has to survive the level change, or the next Awake would find none and load
 			// Debug again.
-			DontDestroyOnLoad(lockScreen.gameObject);
+			DontDestroyOnLoad(sceneLock.gameObject);
 			Application.LoadLevel("Debug");
 		}
 		else
-			Managers.GUIManager.debugPanel.SetActive(lockScreen.EnableDebug);
+			Managers.GUIManager.debugPanel.SetActive(sceneLock.EnableDebug);
 	}
 
 } //end class

@@ -19,8 +19,7 @@ namespace DrasaNia {
 		public bool Claimed {
 			
 			get {
-				var claimed = !string.IsNullOrEmpty (ownerID);
-				return claimed;
+				return !string.IsNullOrEmpty (ownerID);
 			}
 		}
 

@@ -10,10 +10,9 @@ namespace DrasaNia
         /// </summary>
         /// <param name="v">The v.</param>
         /// <returns></returns>
-        public static float ManhattenMagnitude(this Vector2 v)
+        public static float ChebyshevMagnitude(this Vector2 v)
         {
-            // This is the largest absolute component, the Chebyshev norm, not a Manhattan sum. For
-            // example (3,-4) gives 4.
+            // For example (3,-4) gives 4.
             return Mathf.Max(Mathf.Abs(v.x), Mathf.Abs(v.y));
         }
 

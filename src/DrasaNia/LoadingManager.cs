@@ -36,7 +36,7 @@ namespace DrasaNia
             // Each flag begins false, so the first Stop of any kind hides the overlay unless
             // another kind has started.
             isWWWLoading = false;
-            isMapPositioning = false;
+            isMapScaling = false;
             isMapPositioning = false;
             isBetweenMenus = false;
             isChatLoading = false;

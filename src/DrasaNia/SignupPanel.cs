@@ -24,7 +24,7 @@ namespace DrasaNia
 		/// Letters, digits and . _ - @ are allowed; returning '\0' makes the input drop the typed
 		/// character.
 		/// </summary>
-		public char ValidateLegalCharacters(string str, int length, char ch) {
+		public char ValidateLegalCharacters(string str, int charIndex, char ch) {
 			if ((ch >= 'A') && (ch <= 'Z'))
 				return ch;
 			

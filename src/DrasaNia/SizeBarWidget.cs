@@ -25,9 +25,9 @@ namespace DrasaNia
 
 		public float animationDuration = 0.6f;
 		
-		public void Init(int v, int m) {
-			currentValue = v;
-			maxValue = m;
+		public void Init(int value, int max) {
+			currentValue = value;
+			maxValue = max;
 			targetValue = Mathf.Clamp (currentValue, 0, maxValue);
 			// Integer scaling then clamping; maxValue of 0 throws a divide-by-zero. Example: 50 of
 			// 200 with width 400 gives 100.

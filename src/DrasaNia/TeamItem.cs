@@ -14,11 +14,11 @@ namespace DrasaNia
 		public UI2DSprite teamIcon;
 		public UILabel teamNameLabel;
 	
-		public void Init(string teamName, int teamCount, string teamIcon, Action onJoinButtonClicked) {
+		public void Init(string teamName, int teamCount, string avatarName, Action onJoinButtonClicked) {
 			teamNameLabel.text = teamName;
 			teamCountLabel.text = "Members: " + teamCount;
 
-			var icon = GUIManager.GetAvatar (teamIcon);
+			var icon = GUIManager.GetAvatar (avatarName);
 			// Without a matching avatar the icon from the prefab stays.
 			if (icon != null) {
 				this.teamIcon.sprite2D = icon;
